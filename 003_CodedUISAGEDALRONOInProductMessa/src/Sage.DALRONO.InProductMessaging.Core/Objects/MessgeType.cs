@@ -1,0 +1,16 @@
+using System.ComponentModel;
+
+namespace Sage.DALRONO.InProductMessaging.Core.Objects
+{
+    public enum MessageType
+    {
+        [Description("Alerts")]
+        ALERT,
+
+        [Description("Support News")]
+        SUPPORTNEWS,
+
+        [Description("Sage News")]
+        SAGENEWS
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Sage.DALRONO.InProductMessaging.Client.Controls
+{
+    public class MessageItemSelectedArgs : EventArgs
+    {
+        public bool Selected { get; set; }
+    }
+}

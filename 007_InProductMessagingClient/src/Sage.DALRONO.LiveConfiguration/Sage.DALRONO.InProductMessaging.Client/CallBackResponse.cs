@@ -1,0 +1,7 @@
+namespace Sage.DALRONO.InProductMessaging.Client
+{
+    public class CallBackResponse
+    {
+        public string Status { get; set; }
+    }
+}
