@@ -27,6 +27,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Filters
         public override void FilterString(StringBuilder sb, bool inQuotes = false)
         {
             sb.Append("NOT (");
+            Filter _target = Children.Count > 0 ? Children[0] : this._target;
 
             if (_target is GroupFilter)
             {

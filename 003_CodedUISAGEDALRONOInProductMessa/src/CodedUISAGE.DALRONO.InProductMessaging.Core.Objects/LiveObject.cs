@@ -187,7 +187,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
             {
                 foreach (LiveObject lo in Objects)
                 {
-                    if (optOuts.IsIncluded(lo.Type))
+                    if (!optOuts.IsIncluded(lo.Type))
                         yield return lo;
                 }
             }

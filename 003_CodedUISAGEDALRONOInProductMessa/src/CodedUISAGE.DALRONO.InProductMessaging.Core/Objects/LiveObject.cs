@@ -8,6 +8,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
     /// <summary>
     /// Base class for the messages. Represents the surface common agreement to be shared with the Server. (SAI)
     /// </summary>
+    [System.Xml.Serialization.XmlInclude(typeof(CallBack)), System.Xml.Serialization.XmlInclude(typeof(EstimatedWaitTime))]
     public class LiveObject : ICloneable
     {
         public Guid ID { get; set; }

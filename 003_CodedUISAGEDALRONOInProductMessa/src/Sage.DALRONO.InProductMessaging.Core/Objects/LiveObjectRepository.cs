@@ -304,7 +304,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
         {
             get
             {
-                Type[] types = new Type[10];
+                Type[] types = new Type[11];
                 types[0] = typeof(Filters.Filter);
                 types[1] = typeof(Filters.AndFilter);
                 types[2] = typeof(Filters.DateFilter);
@@ -315,6 +315,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
 		        types[7] = typeof(Filters.ParameterFilter);
                 types[8] = typeof(Filters.VersionFilter);
                 types[9] = typeof(Filters.CurrentDateFilter);
+                types[10] = typeof(Filters.BooleanFilter);
                 return types;
             }
         }

@@ -11,6 +11,9 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
         SUPPORTNEWS,
 
         [Description("Sage News")]
-        SAGENEWS
+        SAGENEWS,
+
+        [Description("Success Center")]
+        NEXT
     }
 }
