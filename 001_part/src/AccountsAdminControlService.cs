@@ -15,11 +15,11 @@ namespace AccountsServiceManagerService
         }
         public ServiceResultMessageEnum Start(string server)
         {
-            return _client.StartDataService(server);
+            return (ServiceResultMessageEnum)_client.StartDataService(server);
         }
         public ServiceResultMessageEnum Shutdown(string server)
         {
-            return _client.ShutdownDataService(server);
+            return (ServiceResultMessageEnum)_client.ShutdownDataService(server);
         }
         public ServiceResultMessageEnum GetServerStatus(string server, out ServiceStatusEnum status)
         {
@@ -89,7 +89,7 @@ namespace AccountsServiceManagerService
         }
         public ServiceResultMessageEnum Connect(string server, int majorVersion, string appName)
         {
-            return _client.Connect(server, majorVersion, appName);
+            return (ServiceResultMessageEnum)_client.Connect(server, majorVersion, appName);
         }
     }
 }

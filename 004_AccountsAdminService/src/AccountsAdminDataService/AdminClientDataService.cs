@@ -12,6 +12,7 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
 using teldaLix;
 using CompanyItem = AccountsAdminDataService.Model.CompanyItem;
+using FilterOperator = teldaLix.FilterOperator;
 using ProxySettings = AccountsAdminDataService.Model.ProxySettings;
 using Settings = AccountsAdminDataService.Model.Settings;
 
@@ -111,11 +112,11 @@ namespace AccountsAdminDataService
                 // Connect to the server.
                 if (isRawConnect)
                 {
-                    result = _ac.Connect_Raw(host, majorVersion, appName);
+                    result = (ServiceResultMessageEnum)_ac.Connect_Raw(host, majorVersion, appName);
                 }
                 else
                 {
-                    result = _ac.Connect(host, appName);
+                    result = (ServiceResultMessageEnum)_ac.Connect(host, appName);
                 }
 
                 if (result == ServiceResultMessageEnum.Success)
@@ -123,7 +124,7 @@ namespace AccountsAdminDataService
                     if (!isRawConnect)
                     {
                         var settings = new teldaLix.Settings();
-                        result = _ac.GetSettings(ref settings);
+                        result = (ServiceResultMessageEnum)_ac.GetSettings(ref settings);
                         if (result != ServiceResultMessageEnum.Success)
                         {
                             // server returned a meaningful message
@@ -317,7 +318,7 @@ namespace AccountsAdminDataService
             if (IsConnected)
             {
                 var dataServiceSettings = new teldaLix.Settings();
-                result = _ac.GetSettings(ref dataServiceSettings);
+                result = (ServiceResultMessageEnum)_ac.GetSettings(ref dataServiceSettings);
                 if (CheckDataServiceResult(result))
                 {
                     settings = new Settings
@@ -372,7 +373,7 @@ namespace AccountsAdminDataService
             if (IsConnected)
             {
                 var dataServiceProxySettings = new teldaLix.ProxySettings();
-                result = _ac.GetProxySettings(ref dataServiceProxySettings);
+                result = (ServiceResultMessageEnum)_ac.GetProxySettings(ref dataServiceProxySettings);
                 if (CheckDataServiceResult(result))
                 {
                     proxySettings = new ProxySettings
@@ -408,7 +409,7 @@ namespace AccountsAdminDataService
                     Domain = settings.Domain ?? string.Empty
                 };
 
-                result = _ac.SetProxySettings(dataServiceProxySettings);
+                result = (ServiceResultMessageEnum)_ac.SetProxySettings(dataServiceProxySettings);
             }
         }
 
@@ -435,7 +436,7 @@ namespace AccountsAdminDataService
                     SpaceLimitGB = settings.DiskSpaceLimit
                 };
 
-                ServiceResultMessageEnum dataServiceResultBackup = _ac.SetSettings(dataServiceSettings);
+                ServiceResultMessageEnum dataServiceResultBackup = (ServiceResultMessageEnum)_ac.SetSettings(dataServiceSettings);
 
                 ServiceResultMessageEnum dataServiceResultBackupTypes = ServiceResultMessageEnum.Unknown;
                 if (CheckDataServiceResult(dataServiceResultBackup))
@@ -483,7 +484,7 @@ namespace AccountsAdminDataService
 
                 ServiceCallResult dataServiceResult = _ac.SetBackupTypeSettings(dataServiceSettings);
 
-                result = dataServiceResult;
+                result = (ServiceResultMessageEnum)dataServiceResult;
             }
         }
         #endregion
@@ -521,7 +522,7 @@ namespace AccountsAdminDataService
                 }
             }
             
-            result = _ac.QueryData(startIndex, pageCount, ref dataServiceUsers, ref count, sortCriteria,
+            result = (ServiceResultMessageEnum)_ac.QueryData(startIndex, pageCount, ref dataServiceUsers, ref count, sortCriteria,
                 filterCriteria);
 
             if (CheckDataServiceResult(result))
@@ -607,7 +608,7 @@ namespace AccountsAdminDataService
                                               : count == 0
                                                   ? Resources.DataService_NoUsersOverviewStatus
                                                   : string.Format(Resources.DataService_UsersOverviewFormatPlural, count);
-                usersOverviewItem.Status = count == 0 ? StatusEnum.Notice : StatusEnum.Normal;
+                usersOverviewItem.Status = count == 0 ? StatusEnum.Notice : StatusEnum.OK;
                 overviewItems.Add(usersOverviewItem);
               
                 // Data check item
@@ -617,7 +618,7 @@ namespace AccountsAdminDataService
                 {
                     if (lastCheckDataItemForCompany.Errors > 0)
                     {
-                        checkDataOverviewItem.Status = StatusEnum.Alert;
+                        checkDataOverviewItem.Status = StatusEnum.Error;
                         checkDataOverviewItem.Title =string.Format(Resources.DataService_DataCheckReportedErrorsMessage,
                             lastCheckDataItemForCompany.Errors,
                             (lastCheckDataItemForCompany.Errors==1)?string.Empty:Resources.PluralLetter);
@@ -638,14 +639,14 @@ namespace AccountsAdminDataService
                     }
                     else
                     {
-                        checkDataOverviewItem.Status = StatusEnum.Normal;
+                        checkDataOverviewItem.Status = StatusEnum.OK;
                         checkDataOverviewItem.Title = Resources.DataService_DataCheckPassedMessage;
                     }
                 }
                 else
                 {
                     checkDataOverviewItem.Title = Resources.DataService_NoDataCheckResultsMessage;
-                    checkDataOverviewItem.Status = StatusEnum.Info;
+                    checkDataOverviewItem.Status = StatusEnum.InfoOnly;
                 }
 
                 overviewItems.Add(checkDataOverviewItem);
@@ -662,7 +663,7 @@ namespace AccountsAdminDataService
                         if (company.IsSelected)
                         {
                             // Backup is enabled for the company
-                            backupOverviewItem.Status = StatusEnum.Normal;
+                            backupOverviewItem.Status = StatusEnum.OK;
                             backupOverviewItem.Title = Resources.DataService_BackupEnabledMessage;
 
                             BackupItem lastBackup = GetLastBackupItemForCompany(company, out result);
@@ -676,14 +677,14 @@ namespace AccountsAdminDataService
                         else
                         {
                             // Backup is not enabled for the company
-                            backupOverviewItem.Status = StatusEnum.Info;
+                            backupOverviewItem.Status = StatusEnum.InfoOnly;
                             backupOverviewItem.Title = Resources.DataService_BackupDisabledMessage;
                         }
                     }
                     else
                     {
                         // Backup Job is stopped
-                        backupOverviewItem.Status = StatusEnum.Info;
+                        backupOverviewItem.Status = StatusEnum.InfoOnly;
                         backupOverviewItem.Title = Resources.DataService_BackupDisabledMessage;
                     }
                 }
@@ -723,18 +724,18 @@ namespace AccountsAdminDataService
             uint overallCount = 0;
 
             var sortCriteria = new List<SortCriterion>();
-            sortCriteria.Add(new SortCriterion {Column = ColumnName.Time, Descending = true});
+            sortCriteria.Add(new SortCriterion {Column = ColumnName.DateAndTime, Descending = true});
 
             var filterCriteria = new List<FilterCriterion>();
             filterCriteria.Add(new FilterCriterion
                                    {
                                        Column = ColumnName.CompanyId,
-                                       Operator = FilterOperator.EqualTo,
+                                       Operator = FilterOperator.Equal,
                                        Value = company.Id.ToString()
                                    });
 
 
-            result = _ac.QueryData(0, 1, ref companyCheckDataResults, ref overallCount, sortCriteria, filterCriteria);
+            result = (ServiceResultMessageEnum)_ac.QueryData(0, 1, ref companyCheckDataResults, ref overallCount, sortCriteria, filterCriteria);
 
             if (companyCheckDataResults.Count() > 0)
             {
@@ -760,18 +761,18 @@ namespace AccountsAdminDataService
             uint overallCount = 0;
 
             var sortCriteria = new List<SortCriterion>();
-            sortCriteria.Add(new SortCriterion { Column = ColumnName.Time, Descending = true });
+            sortCriteria.Add(new SortCriterion { Column = ColumnName.DateAndTime, Descending = true });
 
             var filterCriteria = new List<FilterCriterion>();
             filterCriteria.Add(new FilterCriterion
             {
                 Column = ColumnName.CompanyId,
-                Operator = FilterOperator.EqualTo,
+                Operator = FilterOperator.Equal,
                 Value = company.Id.ToString()
             });
 
 
-            result = _ac.QueryData(0, 1, ref companyBackupResults, ref overallCount, sortCriteria, filterCriteria);
+            result = (ServiceResultMessageEnum)_ac.QueryData(0, 1, ref companyBackupResults, ref overallCount, sortCriteria, filterCriteria);
 
             if (companyBackupResults.Count() > 0)
             {
@@ -793,11 +794,11 @@ namespace AccountsAdminDataService
             filterCriteria.Add(new FilterCriterion
                                    {
                                        Column = ColumnName.CompanyId,
-                                       Operator = FilterOperator.EqualTo,
+                                       Operator = FilterOperator.Equal,
                                        Value = company.Id.ToString()
                                    });
             uint count = 0;
-            result = _ac.GetCount<User>(filterCriteria, ref count);
+            result = (ServiceResultMessageEnum)_ac.GetCount<User>(filterCriteria, ref count);
 
             return count;
         }
@@ -843,9 +844,9 @@ namespace AccountsAdminDataService
 
             var dataServiceCompanies = new List<teldaLix.Company>();
             filterCriteria.Add(new FilterCriterion {
-                Column = ColumnName.Deleted, Operator = FilterOperator.EqualTo, Value = "0" 
+                Column = ColumnName.Deleted, Operator = FilterOperator.Equal, Value = "0" 
             });
-            result = _ac.QueryData(startIndex, pageCount, ref dataServiceCompanies, ref count, sortCriteria,
+            result = (ServiceResultMessageEnum)_ac.QueryData(startIndex, pageCount, ref dataServiceCompanies, ref count, sortCriteria,
                 filterCriteria);
 
             if (result == ServiceResultMessageEnum.Success)
@@ -869,7 +870,7 @@ namespace AccountsAdminDataService
 
             var dataServiceCheckDataResults = new List<CheckDataResult>();
             
-            result = _ac.QueryData(startIndex, pageCount, ref dataServiceCheckDataResults, ref count, sortCriteria,
+            result = (ServiceResultMessageEnum)_ac.QueryData(startIndex, pageCount, ref dataServiceCheckDataResults, ref count, sortCriteria,
                                    filterCriteria);
 
 
@@ -967,7 +968,7 @@ namespace AccountsAdminDataService
                 // minimum of 1 error
                 item.Status = new StatusInfo
                     {
-                        Status = StatusEnum.Alert,
+                        Status = StatusEnum.Error,
                         Tooltip = Resources.DataService_DataCheck_Tooltip_ErrorsReported,
                     };
                 return;
@@ -997,7 +998,7 @@ namespace AccountsAdminDataService
 
             item.Status = new StatusInfo
                 {
-                    Status = StatusEnum.Normal,
+                    Status = StatusEnum.OK,
                     Tooltip = Resources.DataService_DataCheck_Tooltip_NoProblems,
                 };
         }
@@ -1021,7 +1022,7 @@ namespace AccountsAdminDataService
 
             var dataServiceBackups = new List<Backup>();
 
-            result = _ac.QueryData(startIndex, pageCount, ref dataServiceBackups, ref count, sortCriteria,
+            result = (ServiceResultMessageEnum)_ac.QueryData(startIndex, pageCount, ref dataServiceBackups, ref count, sortCriteria,
                                    filterCriteria);
 
             if (result == ServiceResultMessageEnum.Success)
@@ -1052,7 +1053,7 @@ namespace AccountsAdminDataService
                                CompanyName = backup.CompanyName,
                                BackupPath = backup.BackupPath,
                                FileSize = backup.SizeBytes,
-                               Status = new StatusInfo {Status = StatusEnum.Normal},
+                               Status = new StatusInfo {Status = StatusEnum.OK},
                                DataVersion = CheckForDataVersion(backup.DataVersion)
                            };
 
@@ -1076,8 +1077,8 @@ namespace AccountsAdminDataService
 
             var filter = new FilterCriterion
                              {
-                                 Column = ColumnName.Time,
-                                 Operator = FilterOperator.GreaterThanOrEqual,
+                                 Column = ColumnName.DateAndTime,
+                                 Operator = FilterOperator.GreaterOrEqualThan,
                                  Value = dateTime.ToString()
                              };
             var filterCriteria = new List<FilterCriterion>() {filter};
@@ -1086,7 +1087,7 @@ namespace AccountsAdminDataService
 
             var companyCheckDataResults = new List<CheckDataResult>();
 
-            result = _ac.QueryData(0, 1, ref companyCheckDataResults, ref overallCount, null, filterCriteria);
+            result = (ServiceResultMessageEnum)_ac.QueryData(0, 1, ref companyCheckDataResults, ref overallCount, null, filterCriteria);
 
             if (companyCheckDataResults.Count() > 0)
             {
@@ -1121,12 +1122,13 @@ namespace AccountsAdminDataService
                 {
                     var filterCriteria = GetFilterCriterion(filters);
 
-                    ServiceCallResult result = ServiceCallResult.ScrSuccess;
+                    ServiceCallResult result = ServiceCallResult.Success;
                     string itemTypeName = typeof(T).Name;
                     switch (itemTypeName)
                     {
                         case "CompanyOverviewItem":
                         case "CompanyItem":
+                            filterCriteria.Add(new FilterCriterion { Column = ColumnName.Deleted, Operator = FilterOperator.Equal, Value = "0" });
                             result = _ac.GetCount< teldaLix.Company>(filterCriteria, ref count);
                             break;
                         case "BackupItem": 
@@ -1248,19 +1250,19 @@ namespace AccountsAdminDataService
             switch (filterOperator)
             {
                 case Druid.DataVirtualization.FilterOperator.EqualTo:
-                    return FilterOperator.EqualTo;
+                    return FilterOperator.Equal;
                 case Druid.DataVirtualization.FilterOperator.NotEqualTo:
-                    return FilterOperator.NotEqualTo;
+                    return FilterOperator.NotEqual;
                 case Druid.DataVirtualization.FilterOperator.GreaterThan:
                     return FilterOperator.GreaterThan;
                 case Druid.DataVirtualization.FilterOperator.GreaterThanOrEqual:
-                    return FilterOperator.GreaterThanOrEqual;
+                    return FilterOperator.GreaterOrEqualThan;
                 case Druid.DataVirtualization.FilterOperator.LessThan:
                     return FilterOperator.LessThan;
                 case Druid.DataVirtualization.FilterOperator.LessThanOrEqual:
-                    return FilterOperator.LessThanOrEqual;
+                    return FilterOperator.LessOrEqualTo;
                 default:
-                    return FilterOperator.EqualTo;
+                    return FilterOperator.Equal;
             }
         }
 
@@ -1301,7 +1303,7 @@ namespace AccountsAdminDataService
         /// <returns></returns>
         public bool DeleteObjects<T>(IEnumerable<uint> selectedIds, bool deleteSelection)
         {
-            ServiceCallResult result= ServiceCallResult.ScrSuccess;
+            ServiceCallResult result= ServiceCallResult.Success;
             string itemTypeName = typeof(T).Name;
             switch (itemTypeName)
             {

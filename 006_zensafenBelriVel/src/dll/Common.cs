@@ -49,6 +49,7 @@ namespace teldaLix
         ContinuePending = 5,
         PausePending = 6,
         Paused = 7,
+        NotInstalled = 8,
     };
 
     public enum BackupRestoreNotification
@@ -108,6 +109,7 @@ namespace teldaLix
         SnapshotId,
         ConnectionType,
         DataVersion,
+        Deleted,
     };
 
     public enum FilterOperator

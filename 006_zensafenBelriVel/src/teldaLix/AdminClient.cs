@@ -183,6 +183,10 @@ namespace teldaLix
             int iResult = AdminConnect_v22(hostPtr, appNamePtr);
             Marshal.FreeHGlobal(hostPtr);
             Marshal.FreeHGlobal(appNamePtr);
+            if (iResult == 1)
+            {
+                _majorVersion = V22;
+            }
             return ToServiceCallResult(iResult);
         }
 

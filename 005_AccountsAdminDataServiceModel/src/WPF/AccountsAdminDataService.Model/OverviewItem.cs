@@ -10,6 +10,7 @@ namespace AccountsAdminDataService.Model
         Warning,
         Error,
         Cancel,
+        Notice,
     }
 
     public class OverviewItem : ModelItemBase
