@@ -11,22 +11,31 @@
  *   checkdata|id|company id|time|errors|warnings|comments|data version
  *   user|id|company id|user name|client machine|login time
  *   drives|CDE                      (the server's fixed drives)
+ *   account|user|password           (the one sign-in that Authenticate accepts)
  *
+ * Files are uploaded to and downloaded from the folder SG50_SERVER_FOLDER; QueryCrashDumps lists the
+ * folder SG50_DUMP_FOLDER. Discovery announces the service once to a callback when it registers and
+ * again whenever the service is started. There is no backup engine and no syncing client behind
+ * this stand-in, so it never raises backup/restore notifications or debug events: registering for
+ * them is accepted and nothing more.
  * Settings, backup-type settings, proxy settings and the companies' backup flags are kept in
  * memory only. Times compare as text, so the file writes them as yyyy-MM-dd HH:mm:ss.
  */
+#include <dirent.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <time.h>
+#include <unistd.h>
 
 #define EXPORT __attribute__((visibility("default")))
 #define TEXT 256
 #define MAX_CRITERIA 16
 
-enum { R_UNSUPPORTED = 0, R_SUCCESS = 1, R_CONNECTION_ERROR = 2, R_NOT_CONNECTED = 5, R_NOT_FOUND = 6 };
+enum { R_UNSUPPORTED = 0, R_SUCCESS = 1, R_CONNECTION_ERROR = 2, R_ACCESS_DENIED = 3, R_NOT_CONNECTED = 5, R_NOT_FOUND = 6 };
 enum { K_COMPANY, K_BACKUP, K_CHECKDATA, K_USER, K_NONE };
 enum { ST_STOPPED = 1, ST_RUNNING = 4 };
 
@@ -56,6 +65,17 @@ typedef void (*settings_cb)(int dailyEnabled, const char *dailyTime, int regular
 typedef void (*proxy_cb)(int useProxy, const char *address, const char *user, const char *password, const char *domain);
 typedef void (*closed_cb)(int64_t *connectionId);
 typedef void (*users_cb)(uint32_t id, const char *username, const char *ip, const char *loginTime, const char *company);
+typedef void (*discovery_cb)(const char *sourceIp, uint32_t messageType, uint32_t param, uint32_t startupFlags, uint32_t flags,
+                             const char *version, const char *connectedToIp, short companies, uint32_t upTimeMins, const char *machineName);
+
+/* The requests the service counts, by request type. */
+enum { Q_CONNECT, Q_QUERY, Q_COUNT, Q_BACKUP_ENABLED, Q_DELETE, Q_GET_SETTINGS, Q_SET_SETTINGS, Q_GET_PROXY, Q_SET_PROXY,
+       Q_TOTAL_BYTES, Q_DRIVES, Q_UPLOAD, Q_DOWNLOAD, Q_AUTHENTICATE, Q_REQUESTS };
+static const char *request_names[Q_REQUESTS] = { "Connect", "QueryData", "GetCount", "SetBackupEnabled", "DeleteData",
+    "GetSettings", "SetSettings", "GetProxySettings", "SetProxySettings", "GetTotalBackupBytes", "GetServerDrives",
+    "UploadFile", "DownloadFile", "Authenticate" };
+static uint32_t request_counts[Q_REQUESTS];
+static time_t started;
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static char loaded_file[1024];
@@ -67,6 +87,11 @@ static int service_status = ST_RUNNING;
 static int admin_connected;
 static int64_t admin_connection_id;
 static closed_cb on_closed;
+static char admin_app[TEXT];
+static time_t admin_since;
+static int app_type;
+static discovery_cb on_discovery;
+static char account_user[TEXT] = "", account_password[TEXT] = "";
 
 static sort_t sorts[MAX_CRITERIA];
 static int sort_count;
@@ -82,6 +107,11 @@ static char daily_time[TEXT] = "22:00", starting_at[TEXT] = "09:00", backup_driv
 static int backup_types[8] = { 1, 1, 1, 1, 1, 1, 0, 1 };
 static int use_proxy;
 static char proxy_address[TEXT], proxy_domain[TEXT], proxy_user[TEXT], proxy_password[TEXT];
+
+__attribute__((constructor)) static void on_load(void)
+{
+    started = time(NULL);
+}
 
 static void copy(char *to, const char *from)
 {
@@ -139,6 +169,12 @@ static void load_data(void)
             continue;
         }
         int n = split(line, v, 8);
+        if (strcmp(v[0], "account") == 0 && n > 2)
+        {
+            copy(account_user, v[1]);
+            copy(account_password, v[2]);
+            continue;
+        }
         if (strcmp(v[0], "drives") == 0 && n > 1)
         {
             snprintf(drives, sizeof drives, "%s", v[1]);
@@ -351,23 +387,26 @@ static int listed(uint32_t id, int *flag)
 
 /* ---- connection ---- */
 
-static int connect_to(const char *host)
+static int connect_to(const char *host, const char *appName)
 {
     pthread_mutex_lock(&lock);
+    request_counts[Q_CONNECT]++;
     int result = R_CONNECTION_ERROR;
     if (host && strcasecmp(host, served_host()) == 0 && service_status == ST_RUNNING)
     {
         load_data();
         admin_connected = 1;
         admin_connection_id++;
+        copy(admin_app, appName);
+        admin_since = time(NULL);
         result = R_SUCCESS;
     }
     pthread_mutex_unlock(&lock);
     return result;
 }
 
-EXPORT int AdminConnect(const char *host, const char *appName) { return connect_to(host); }
-EXPORT int AdminConnect_Raw(const char *host, const char *appName) { return connect_to(host); }
+EXPORT int AdminConnect(const char *host, const char *appName) { return connect_to(host, appName); }
+EXPORT int AdminConnect_Raw(const char *host, const char *appName) { return connect_to(host, appName); }
 EXPORT void AdminDisconnect(void) { admin_connected = 0; }
 EXPORT int AdminIsConnected(void) { return admin_connected; }
 EXPORT void AdminSetConnectionClosedCallback(closed_cb callback) { on_closed = callback; }
@@ -401,6 +440,7 @@ EXPORT int AdminAddFilterCriterion(uint32_t column, uint32_t op, const char *val
 
 EXPORT int AdminQueryData(query_cb callback, const char *type, uint32_t start, uint32_t count, uint32_t *total)
 {
+    request_counts[Q_QUERY]++;
     if (!admin_connected)
     {
         return R_NOT_CONNECTED;
@@ -429,6 +469,7 @@ EXPORT int AdminQueryData(query_cb callback, const char *type, uint32_t start, u
 
 EXPORT int AdminGetCount(const char *type, uint32_t *count)
 {
+    request_counts[Q_COUNT]++;
     if (!admin_connected)
     {
         return R_NOT_CONNECTED;
@@ -454,6 +495,7 @@ EXPORT void AdminAddId(uint32_t id, int flag)
 
 EXPORT int AdminFlushBackupEnabled(void)
 {
+    request_counts[Q_BACKUP_ENABLED]++;
     if (!admin_connected)
     {
         return R_NOT_CONNECTED;
@@ -473,6 +515,7 @@ EXPORT int AdminFlushBackupEnabled(void)
 
 EXPORT int AdminDeleteDataFlush(const char *type, int idsSelected)
 {
+    request_counts[Q_DELETE]++;
     if (!admin_connected)
     {
         return R_NOT_CONNECTED;
@@ -506,6 +549,7 @@ EXPORT int AdminDeleteDataFlush(const char *type, int idsSelected)
 
 EXPORT int AdminGetTotalBackupBytes(int64_t *bytes)
 {
+    request_counts[Q_TOTAL_BYTES]++;
     if (!admin_connected)
     {
         return R_NOT_CONNECTED;
@@ -518,6 +562,7 @@ EXPORT int AdminGetTotalBackupBytes(int64_t *bytes)
 
 EXPORT int AdminGetServerDrives(char *buffer, int length)
 {
+    request_counts[Q_DRIVES]++;
     if (!admin_connected)
     {
         return R_NOT_CONNECTED;
@@ -531,6 +576,7 @@ EXPORT int AdminGetServerDrives(char *buffer, int length)
 
 EXPORT int AdminGetSettings(settings_cb callback)
 {
+    request_counts[Q_GET_SETTINGS]++;
     if (!admin_connected)
     {
         return R_NOT_CONNECTED;
@@ -544,6 +590,7 @@ EXPORT int AdminGetSettings(settings_cb callback)
 EXPORT int AdminSetSettings(int dailyEnabled, const char *dailyTime, int regularEnabled, int intervalHours, const char *startingAt,
                             int deleteBackupsDays, int deleteCheckDataDays, char drive, int spaceLimitGB)
 {
+    request_counts[Q_SET_SETTINGS]++;
     if (!admin_connected)
     {
         return R_NOT_CONNECTED;
@@ -589,6 +636,7 @@ EXPORT int AdminSetBackupTypeSettings(int accounts, int reports, int layouts, in
 
 EXPORT int ADMSetProxy(int useProxy, const char *address, const char *domain, const char *user, const char *password)
 {
+    request_counts[Q_SET_PROXY]++;
     if (!admin_connected)
     {
         return R_NOT_CONNECTED;
@@ -603,6 +651,7 @@ EXPORT int ADMSetProxy(int useProxy, const char *address, const char *domain, co
 
 EXPORT int AdminGetProxySettings(proxy_cb callback)
 {
+    request_counts[Q_GET_PROXY]++;
     if (!admin_connected)
     {
         return R_NOT_CONNECTED;
@@ -612,6 +661,22 @@ EXPORT int AdminGetProxySettings(proxy_cb callback)
 }
 
 /* ---- control service ---- */
+
+static void announce(void)
+{
+    if (!on_discovery)
+    {
+        return;
+    }
+    char machine[TEXT] = "";
+    gethostname(machine, sizeof machine - 1);
+    short companies = 0;
+    for (int i = 0; i < row_count; i++)
+    {
+        companies += rows[i].kind == K_COMPANY && !rows[i].deleted;
+    }
+    on_discovery("127.0.0.1", 1, 1, 0, 0, "22.0", "", companies, (uint32_t)((time(NULL) - started) / 60), machine);
+}
 
 static int served(const char *host)
 {
@@ -631,6 +696,7 @@ EXPORT int ControlStartDataService(const char *host)
         return R_CONNECTION_ERROR;
     }
     service_status = ST_RUNNING;
+    announce();
     return R_SUCCESS;
 }
 
@@ -679,4 +745,281 @@ EXPORT int ControlGetConnectedUsers(const char *host, users_cb callback)
     }
     pthread_mutex_unlock(&lock);
     return R_SUCCESS;
+}
+
+/* ---- diagnostics ---- */
+
+typedef void (*reg_settings_cb)(int, int, int, int, int, int, int, int, int, int, int, int, int, int, int, int, int timeoutMs,
+                                int, int, int, int, int);
+typedef void (*thread_cb)(uint32_t threadId, const char *description, int wasStarted, uint32_t lastShutdownCheckSecs);
+typedef void (*connection_cb)(uint32_t id, const char *ip, uint32_t connectedSecs, const char *user, const char *dataset, const char *type);
+typedef void (*company_ex_cb)(int id, const char *path, int backupExclusion, const char *company, int dataMode, int cloudEnabled,
+                              const char *cloudClientId, int syncSettings, int priorityLevel, const char *lastCloudActivityTime,
+                              const char *dataSyncState, const char *fileSyncState, const char *verbSyncState, int initialTransferComplete,
+                              int lockDown, int opInProgress, int dataMajorVersion, int notComplete, int notUploaded, int notCommitted,
+                              int hasLock, const char *lastClashOwner);
+typedef void (*session_cb)(int connectionId, const char *host, const char *file, int writable);
+typedef void (*memory_cb)(uint32_t workingSetSize, uint32_t privateUsage);
+typedef void (*call_count_cb)(uint32_t requestType, uint32_t callCount);
+typedef void (*text_cb)(const char *text);
+
+/* The 16 flags, the request time-out and the 5 flags of the data service's log settings. */
+static int reg_settings[22] = { 0, 1, 1, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 30000, 0, 0, 0, 0, 0 };
+static uint32_t observers[64];
+static int observer_count;
+static uint32_t next_observer = 1;
+
+static const char *connection_types[] = { "Unknown", "Accounts", "DriveNotifications", "DebugEvents", "NetDiagTool" };
+
+EXPORT void AdminSilenceUi(void) { }
+EXPORT int FlushDns(void) { return 1; }
+EXPORT void SetAppType(int connectionType) { app_type = connectionType; }
+EXPORT void RegisterDebugEventsCallback(void *callback, void *lostCallback, void *hashCallback) { }
+EXPORT int RegisterDebugEventsHost(const char *host) { return served(host); }
+
+EXPORT int AdminRegisterBackupRestoreNotifications(void *callback, uint32_t *observerId)
+{
+    if (observer_count == 64)
+    {
+        return R_UNSUPPORTED;
+    }
+    *observerId = observers[observer_count++] = next_observer++;
+    return R_SUCCESS;
+}
+
+EXPORT int AdminUnregisterBackupRestoreNotifications(uint32_t observerId)
+{
+    for (int i = 0; i < observer_count; i++)
+    {
+        if (observers[i] == observerId)
+        {
+            observers[i] = observers[--observer_count];
+            return R_SUCCESS;
+        }
+    }
+    return R_NOT_FOUND;
+}
+
+EXPORT int GetDataServiceRegSettings(reg_settings_cb callback)
+{
+    int *r = reg_settings;
+    callback(r[0], r[1], r[2], r[3], r[4], r[5], r[6], r[7], r[8], r[9], r[10], r[11], r[12], r[13], r[14], r[15], r[16],
+             r[17], r[18], r[19], r[20], r[21]);
+    return R_SUCCESS;
+}
+
+EXPORT int SetDataServiceRegSettings(int a0, int a1, int a2, int a3, int a4, int a5, int a6, int a7, int a8, int a9, int a10,
+                                     int a11, int a12, int a13, int a14, int a15, int timeoutMs, int a17, int a18, int a19,
+                                     int a20, int a21)
+{
+    int in[22] = { a0, a1, a2, a3, a4, a5, a6, a7, a8, a9, a10, a11, a12, a13, a14, a15, timeoutMs, a17, a18, a19, a20, a21 };
+    memcpy(reg_settings, in, sizeof in);
+    return R_SUCCESS;
+}
+
+static int copy_file(const char *from, const char *to)
+{
+    FILE *in = fopen(from, "rb");
+    if (!in)
+    {
+        return R_NOT_FOUND;
+    }
+    FILE *out = fopen(to, "wb");
+    if (!out)
+    {
+        fclose(in);
+        return R_NOT_FOUND;
+    }
+    char buffer[8192];
+    size_t n;
+    while ((n = fread(buffer, 1, sizeof buffer, in)) > 0)
+    {
+        fwrite(buffer, 1, n, out);
+    }
+    fclose(in);
+    fclose(out);
+    return R_SUCCESS;
+}
+
+static void server_file(char *path, size_t size, const char *name)
+{
+    const char *folder = getenv("SG50_SERVER_FOLDER");
+    snprintf(path, size, "%s/%s", folder && *folder ? folder : ".", name ? name : "");
+}
+
+EXPORT int DownloadServerFile(const char *serverPath, const char *localPath)
+{
+    request_counts[Q_DOWNLOAD]++;
+    char path[1024];
+    server_file(path, sizeof path, serverPath);
+    return copy_file(path, localPath);
+}
+
+EXPORT int UploadServerFile(const char *localPath, const char *serverPath)
+{
+    request_counts[Q_UPLOAD]++;
+    char path[1024];
+    server_file(path, sizeof path, serverPath);
+    return copy_file(localPath, path);
+}
+
+EXPORT int GetServerThreadStatus(thread_cb callback)
+{
+    DIR *tasks = opendir("/proc/self/task");
+    if (!tasks)
+    {
+        return R_UNSUPPORTED;
+    }
+    struct dirent *task;
+    while ((task = readdir(tasks)))
+    {
+        if (task->d_name[0] == '.')
+        {
+            continue;
+        }
+        char path[300], name[TEXT] = "";
+        snprintf(path, sizeof path, "/proc/self/task/%s/comm", task->d_name);
+        FILE *f = fopen(path, "r");
+        if (f)
+        {
+            if (fgets(name, sizeof name, f))
+            {
+                name[strcspn(name, "\n")] = 0;
+            }
+            fclose(f);
+        }
+        callback((uint32_t)atoi(task->d_name), name, 1, 0);
+    }
+    closedir(tasks);
+    return R_SUCCESS;
+}
+
+EXPORT int GetDataServiceConnections(connection_cb callback)
+{
+    if (admin_connected)
+    {
+        callback((uint32_t)admin_connection_id, served_host(), (uint32_t)(time(NULL) - admin_since), admin_app, "",
+                 connection_types[app_type >= 0 && app_type < 5 ? app_type : 0]);
+    }
+    return R_SUCCESS;
+}
+
+EXPORT int GetCompaniesExList(company_ex_cb callback)
+{
+    pthread_mutex_lock(&lock);
+    for (int i = 0; i < row_count; i++)
+    {
+        const row_t *c = &rows[i];
+        if (c->kind == K_COMPANY)
+        {
+            callback((int)c->id, c->path, !c->backup_enabled, c->name, 0, 0, "", 0, 0, "", "", "", "", 0, 0, 0,
+                     atoi(c->version), 0, 0, 0, 0, "");
+        }
+    }
+    pthread_mutex_unlock(&lock);
+    return R_SUCCESS;
+}
+
+EXPORT int QueryFileSessions(session_cb callback)
+{
+    pthread_mutex_lock(&lock);
+    for (int i = 0; i < row_count; i++)
+    {
+        const row_t *c = rows[i].kind == K_USER ? company_of(&rows[i]) : NULL;
+        if (c)
+        {
+            callback((int)rows[i].id, rows[i].client, c->path, 1);
+        }
+    }
+    pthread_mutex_unlock(&lock);
+    return R_SUCCESS;
+}
+
+EXPORT int GetMemoryUsage(memory_cb callback)
+{
+    FILE *f = fopen("/proc/self/status", "r");
+    if (!f)
+    {
+        return R_UNSUPPORTED;
+    }
+    char line[256];
+    unsigned long rss = 0, anon = 0;
+    while (fgets(line, sizeof line, f))
+    {
+        sscanf(line, "VmRSS: %lu", &rss);
+        sscanf(line, "RssAnon: %lu", &anon);
+    }
+    fclose(f);
+    callback((uint32_t)(rss * 1024), (uint32_t)(anon * 1024));
+    return R_SUCCESS;
+}
+
+EXPORT int GetServiceCallCount(call_count_cb callback)
+{
+    for (uint32_t i = 0; i < Q_REQUESTS; i++)
+    {
+        callback(i, request_counts[i]);
+    }
+    return R_SUCCESS;
+}
+
+EXPORT int GetRequestName(text_cb callback, uint32_t requestType)
+{
+    if (requestType >= Q_REQUESTS)
+    {
+        return 0;
+    }
+    callback(request_names[requestType]);
+    return 1;
+}
+
+EXPORT int QueryDataServiceInfo(text_cb callback)
+{
+    char info[512];
+    long up = (long)(time(NULL) - started);
+    snprintf(info, sizeof info, "Data service 22.0 on %s, up %ld:%02ld:%02ld", served_host(), up / 3600, up / 60 % 60, up % 60);
+    callback(info);
+    return 1;
+}
+
+EXPORT int AuthenticateCredentials(int authScheme, const char *user, const char *password, const char *domain)
+{
+    request_counts[Q_AUTHENTICATE]++;
+    load_data();
+    if (*account_user && user && password && strcmp(user, account_user) == 0 && strcmp(password, account_password) == 0)
+    {
+        return R_SUCCESS;
+    }
+    return R_ACCESS_DENIED;
+}
+
+EXPORT int QueryCrashDumps(text_cb callback)
+{
+    const char *folder = getenv("SG50_DUMP_FOLDER");
+    DIR *dir = folder ? opendir(folder) : NULL;
+    if (!dir)
+    {
+        return R_NOT_FOUND;
+    }
+    struct dirent *entry;
+    while ((entry = readdir(dir)))
+    {
+        if (entry->d_name[0] != '.')
+        {
+            callback(entry->d_name);
+        }
+    }
+    closedir(dir);
+    return R_SUCCESS;
+}
+
+EXPORT void RegisterDiscoveryCallback(discovery_cb callback)
+{
+    on_discovery = callback;
+    announce();
+}
+
+EXPORT void UnregisterDiscoveryCallback(void)
+{
+    on_discovery = NULL;
 }

@@ -38,6 +38,7 @@ user|30|1|MANAGER|desk-01|2026-12-10 08:30:00
 user|31|1|ANNA|desk-02|2026-12-10 09:15:00
 user|32|3|MANAGER|laptop-7|2026-12-09 17:00:00
 drives|CE
+account|MANAGER|letmein
 ";
 
         private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");

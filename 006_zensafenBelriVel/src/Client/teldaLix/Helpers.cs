@@ -9,7 +9,7 @@ namespace teldaLix
         {
             using (var md5 = MD5.Create())
             {
-                using (FileStream stream = File.OpenRead(@"c:\company"))
+                using (FileStream stream = File.OpenRead(path))
                 {
                     return md5.ComputeHash(stream);
                 }
