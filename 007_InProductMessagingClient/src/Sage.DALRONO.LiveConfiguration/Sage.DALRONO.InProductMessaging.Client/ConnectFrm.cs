@@ -472,7 +472,7 @@ namespace Sage.DALRONO.InProductMessaging.Client
         {
             switch (type)
             {
-                case MessageType.Alert:
+                case MessageType.ALERT:
                     if (read == true)
                     {
                         return ((Resources.Alert_washed));
@@ -481,7 +481,7 @@ namespace Sage.DALRONO.InProductMessaging.Client
                     {
                         return Resources.Alert;
                     }
-                case MessageType.Event:
+                case MessageType.SUPPORTNEWS:
                     if (read == true)
                     {
                         return ((Resources.support_washed));
@@ -490,7 +490,7 @@ namespace Sage.DALRONO.InProductMessaging.Client
                     {
                         return Resources.support;
                     }
-                case MessageType.NewsItem:
+                case MessageType.SAGENEWS:
                     if (read == true)
                     {
                         return ((Resources.News_washed));
