@@ -17,14 +17,12 @@ namespace Sage.DALRONO.InProductMessaging.Client.Controls
 
         public Label lblCallWaitTimeMessage = new Label();
 
-        private readonly LiveObjectClient _client;
         private readonly Label _subject = new Label();
         private readonly HtmlLabel _body = new HtmlLabel();
         private LiveObject _message;
 
         public MessageViewCtrl(LiveObjectClient client)
         {
-            _client = client;
             lblCallWaitTimeMessage.Dock = DockStyle.Top;
             lblCallWaitTimeMessage.Height = 24;
             _subject.Dock = DockStyle.Top;
