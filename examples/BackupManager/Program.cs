@@ -70,13 +70,19 @@ namespace BackupManager
             {
                 Console.WriteLine("company {0} {1} {2} backup {3}", c.Id, c.CompanyName, c.DataVersion, c.IsSelected);
             }
-            foreach (BackupItem b in Fetch<BackupItem>(service, "Size", null))
+            IList<BackupItem> backups = Fetch<BackupItem>(service, "Size", null);
+            foreach (BackupItem b in backups)
             {
                 Console.WriteLine("backup {0} {1} {2:yyyy-MM-dd} {3} bytes", b.Id, b.CompanyName, b.Time, b.FileSize);
             }
-            foreach (CheckDataItem d in Fetch<CheckDataItem>(service, "DateAndTime", new FilterDescriptor { Column = "CompanyId", Operator = FilterOperator.EqualTo, Value = "1" }))
+            List<CheckDataItem> checks = new List<CheckDataItem>();
+            foreach (CompanyItem c in companies)
             {
-                Console.WriteLine("check data {0} {1} {2:yyyy-MM-dd}: {3} ({4})", d.Id, d.CompanyName, d.Time, d.Status.Status, d.Status.Tooltip);
+                foreach (CheckDataItem d in Fetch<CheckDataItem>(service, "DateAndTime", new FilterDescriptor { Column = "CompanyId", Operator = FilterOperator.EqualTo, Value = c.Id.ToString() }))
+                {
+                    Console.WriteLine("check data {0} {1} {2:yyyy-MM-dd}: {3} ({4})", d.Id, d.CompanyName, d.Time, d.Status.Status, d.Status.Tooltip);
+                    checks.Add(d);
+                }
             }
             foreach (UserItem u in Fetch<UserItem>(service, "User", null))
             {
@@ -87,14 +93,22 @@ namespace BackupManager
             PrintOverview(service);
 
             Console.WriteLine("== Backup selection");
-            companies[0].IsSelected = false;
-            companies[1].IsSelected = true;
+            foreach (CompanyItem c in companies)
+            {
+                c.IsSelected = !c.IsSelected;
+            }
             Console.WriteLine("set: {0}", service.SetBackupEnabled(companies));
             PrintOverview(service);
 
             Console.WriteLine("== Delete and total size");
-            Console.WriteLine("delete backup 10: {0}", service.DeleteObjects<BackupItem>(new uint[] { 10 }, true));
-            Console.WriteLine("delete check data 20: {0}", service.DeleteObjects<CheckDataItem>(new uint[] { 20 }, true));
+            foreach (BackupItem b in backups.Take(1))
+            {
+                Console.WriteLine("delete backup {0}: {1}", b.Id, service.DeleteObjects<BackupItem>(new[] { b.Id }, true));
+            }
+            foreach (CheckDataItem d in checks.Take(1))
+            {
+                Console.WriteLine("delete check data {0}: {1}", d.Id, service.DeleteObjects<CheckDataItem>(new[] { d.Id }, true));
+            }
             Console.WriteLine("backups left {0}, check data left {1}", service.GetFetchCount<BackupItem>(), service.GetFetchCount<CheckDataItem>());
             ManualResetEvent sized = new ManualResetEvent(false);
             service.GetTotalBackupSize(size =>
