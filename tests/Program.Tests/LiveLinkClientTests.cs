@@ -175,10 +175,16 @@ namespace Program.Tests
                     Click(form, 1, 0);
                     MessageViewCtrl view = Assert.IsType<MessageViewCtrl>(Assert.Single(form.Controls.Cast<Control>()));
                     Assert.Contains("Wait", view.Controls.OfType<Label>().Select(l => l.Text));
+                    view.Controls.OfType<Panel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Close Live Link").PerformClick();
+                }
+                Assert.Contains("<Read>true</Read>", File.ReadAllText(Path.Combine(_folder, "LiveLink_tester.xml")));
+                using (ConnectFrm form = OpenForm())
+                {
+                    Click(form, 0, 0);
+                    MessageViewCtrl view = Assert.IsType<MessageViewCtrl>(Assert.Single(form.Controls.Cast<Control>()));
                     Message escape = new Message();
                     Assert.True((bool)Call(form, "ProcessCmdKey", escape, Keys.Escape));
-                    Assert.Equal("Success Center (0 unread): Wait", Folders(form)[1]);
-                    Assert.Contains("<Read>true</Read>", File.ReadAllText(Path.Combine(_folder, "LiveLink_tester.xml")));
+                    Assert.Equal(new[] { "Support News (0 unread): Call us", "Success Center (0 unread): Wait" }, Folders(form));
 
                     Click(form, 0, 0);
                     view.Controls.OfType<Panel>().Single().Controls.OfType<Button>().Single(b => b.Text == "Delete").PerformClick();

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Sage.DALRONO.InProductMessaging.Core.Objects;
@@ -17,12 +18,14 @@ namespace Sage.DALRONO.InProductMessaging.Client.Controls
 
         public Label lblCallWaitTimeMessage = new Label();
 
+        private readonly LiveObjectClient _client;
         private readonly Label _subject = new Label();
         private readonly HtmlLabel _body = new HtmlLabel();
         private LiveObject _message;
 
         public MessageViewCtrl(LiveObjectClient client)
         {
+            _client = client;
             lblCallWaitTimeMessage.Dock = DockStyle.Top;
             lblCallWaitTimeMessage.Height = 24;
             _subject.Dock = DockStyle.Top;
@@ -45,7 +48,8 @@ namespace Sage.DALRONO.InProductMessaging.Client.Controls
         }
 
         /// <summary>
-        /// Set when the message's read or deleted state changed; the list saves it through the client.
+        /// Set when the message's read or deleted state changed; the list saves it through the client,
+        /// or the view itself when the window closes while it is shown.
         /// </summary>
         public bool DataHasChanged { get; set; }
 
@@ -61,6 +65,26 @@ namespace Sage.DALRONO.InProductMessaging.Client.Controls
             {
                 _message.Read = true;
                 DataHasChanged = true;
+            }
+        }
+
+        protected override void OnParentChanged(EventArgs e)
+        {
+            base.OnParentChanged(e);
+            Form form = FindForm();
+            if (form != null)
+            {
+                form.FormClosing -= Form_FormClosing;
+                form.FormClosing += Form_FormClosing;
+            }
+        }
+
+        private void Form_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            if (DataHasChanged)
+            {
+                _client.UpdateCache();
+                DataHasChanged = false;
             }
         }
 
