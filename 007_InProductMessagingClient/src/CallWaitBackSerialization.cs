@@ -65,7 +65,7 @@ namespace Sage.DALRONO.InProductMessaging.Client
         {
             try
             {
-                using (MemoryStream ms = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(str)))
+                using (MemoryStream ms = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(str)))
                 using (XmlReader reader = XmlReader.Create(ms, SafeReaderSettings()))
                 {
                     XmlSerializer ser = new XmlSerializer(typeof(CallWaitResponse));
@@ -82,7 +82,7 @@ namespace Sage.DALRONO.InProductMessaging.Client
         {
             try
             {
-                using (MemoryStream ms = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(str)))
+                using (MemoryStream ms = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(str)))
                 using (XmlReader reader = XmlReader.Create(ms, SafeReaderSettings()))
                 {
                     XmlSerializer ser = new XmlSerializer(typeof(CallBackResponse));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Threading;
 using teldaLix;
 using Xunit;
 
@@ -42,6 +43,21 @@ namespace Program.Tests
                 writer.Flush();
                 return System.Text.Encoding.UTF8.GetString(stream.ToArray());
             }
+        }
+
+        /// <summary>
+        /// Whether a callback that only the native side was handed (on a thread that has ended) outlives a collection.
+        /// </summary>
+        private static bool KeptAlive(Func<Delegate> register)
+        {
+            WeakReference registered = null;
+            Thread thread = new Thread(() => registered = new WeakReference(register()));
+            thread.Start();
+            thread.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+            return registered.IsAlive;
         }
 
         [Fact]
@@ -137,19 +153,39 @@ namespace Program.Tests
             Assert.Equal(ServiceCallResult.Success, _client.UnregisterBackupRestoreNotifications(first));
             Assert.Equal(ServiceCallResult.NotFound, _client.UnregisterBackupRestoreNotifications(first));
             _client.UnregisterBackupRestoreNotifications(second);
+            uint third = 0;
+            Assert.True(KeptAlive(() =>
+            {
+                int calls = 0;
+                AdminClient.BackupRestoreNotificationDelegate once = (path, notification) => calls++;
+                _client.RegisterBackupRestoreNotifications(once, ref third);
+                return once;
+            }));
 
             Assert.True(_client.RegisterForDebugEvents("localhost"));
             Assert.False(_client.RegisterForDebugEvents("elsewhere"));
-            _client.RegisterDebugEventCallback((host, e) => { }, host => { });
+            Assert.True(KeptAlive(() =>
+            {
+                int calls = 0;
+                AdminClient.DebugEventConnectionLostDelegate lost = host => calls++;
+                _client.RegisterDebugEventCallback((host, e) => { }, lost);
+                return lost;
+            }));
         }
 
         [Fact]
         public void DiscoveryAnnouncesOnceAndNotAfterUnregister()
         {
             List<string> announcements = new List<string>();
-            DiscoveryClient.DiscoveryMessageDelegate onMessage = (ip, type, param, startup, flags, version, connectedTo, hosted, upMins, machine) =>
-                announcements.Add(string.Join(" ", ip, (UdpMessage)type, (UdpClass)param, version, hosted, upMins, machine));
-            DiscoveryClient discovery = new DiscoveryClient(onMessage);
+            DiscoveryClient discovery = null;
+            Assert.True(KeptAlive(() =>
+            {
+                List<string> heard = announcements;
+                DiscoveryClient.DiscoveryMessageDelegate onMessage = (ip, type, param, startup, flags, version, connectedTo, hosted, upMins, machine) =>
+                    heard.Add(string.Join(" ", ip, (UdpMessage)type, (UdpClass)param, version, hosted, upMins, machine));
+                discovery = new DiscoveryClient(onMessage);
+                return onMessage;
+            }));
             Assert.Equal("127.0.0.1 Udp_Announce Udp_App_DataService 22.0 3 0 " + Environment.MachineName, Assert.Single(announcements));
 
             ControlClient control = new ControlClient();
@@ -158,7 +194,6 @@ namespace Program.Tests
             discovery.Unregister();
             Assert.Equal(ServiceCallResult.Success, control.StartDataService("localhost"));
             Assert.Single(announcements);
-            GC.KeepAlive(onMessage);
         }
 
         [Fact]

@@ -66,7 +66,8 @@ namespace Program.Tests
             Prices prices = new Prices();
             Rounder none = Rounder.CreateRounder(1, 1, 0, 0);
             Assert.Equal(42, prices.CalculatePrice(1, 0, 1.25, 8, 12.4, true, 42, 2, none));
-            Assert.Equal(19.38, prices.CalculateCustomerListPrice(1, 0, 1.25, 8, 12.4, false, 0, 2, true, none), 6);
+            Assert.Equal(15.5, prices.CalculateCustomerListPrice(1, 0, 1.25, 8, 12.4, false, 0, 2, true, none), 6);
+            Assert.Equal(52.5, prices.CalculateCustomerListPrice(1, 0, 1.25, 8, 12.4, true, 42, 2, true, none), 6);
             Assert.Equal(12.4, prices.CalculateCustomerListPrice(1, 0, 0, 8, 12.4, false, 0, 2, true, none), 6);
         }
 
@@ -108,13 +109,14 @@ namespace Program.Tests
         public void PayNowLinkCarriesEncryptedDocument(string format, string start)
         {
             Environment.SetEnvironmentVariable("SAGEPAY_LANDING_PAGE", "https://localhost/landing?d=");
+            Environment.SetEnvironmentVariable("SAGEPAY_CIPHER_KEY", "00112233445566778899AABBCCDDEEFF0123456789ABCDEFFEDCBA9876543210");
             string link = PayNow.CreateSagePayButton("V1", "C1", 1042, 99.5, new DateTime(2026, 12, 10), "GBP", format, "CO1");
             Assert.StartsWith("https://localhost/landing?d=", link);
             string hex = link.Substring("https://localhost/landing?d=".Length);
             byte[] cipher = Enumerable.Range(0, hex.Length / 2).Select(i => Convert.ToByte(hex.Substring(i * 2, 2), 16)).ToArray();
             using (Aes aes = Aes.Create())
             {
-                aes.Key = Enumerable.Range(0, 32).Select(i => Convert.ToByte("6A1F3C9B72E04D58A1B6C3D2E9F08172635A4B3C2D1E0F9A8B7C6D5E4F302112".Substring(i * 2, 2), 16)).ToArray();
+                aes.Key = Enumerable.Range(0, 32).Select(i => Convert.ToByte("00112233445566778899AABBCCDDEEFF0123456789ABCDEFFEDCBA9876543210".Substring(i * 2, 2), 16)).ToArray();
                 aes.IV = Enumerable.Range(0, 16).Select(i => Convert.ToByte("3F2E1D0C9B8A79685746352413021F0E".Substring(i * 2, 2), 16)).ToArray();
                 string xml = Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(cipher, 0, cipher.Length));
                 Assert.StartsWith(start, xml);

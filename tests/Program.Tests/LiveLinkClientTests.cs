@@ -331,7 +331,7 @@ namespace Program.Tests
                         {
                             WhenShown<CallbackRequestForm>(request =>
                             {
-                                request.txtName.Text = "Ann";
+                                request.txtName.Text = "Anaïs";
                                 request.txtNumber.Text = "0123";
                                 request.DialogResult = DialogResult.OK;
                             }),
@@ -359,7 +359,7 @@ namespace Program.Tests
         [Fact]
         public void CallBackRequestPostsAndShowsTheResponse()
         {
-            Assert.Equal("Call Back Request: Calling Ann on 0123", RequestCallBack("1234-5678", () => { }));
+            Assert.Equal("Call Back Request: Calling Anaïs on 0123", RequestCallBack("1234-5678", () => { }));
         }
 
         [Fact]

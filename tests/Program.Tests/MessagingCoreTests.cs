@@ -91,10 +91,10 @@ namespace Program.Tests
         [Theory]
         [InlineData(ParameterFilter.COMPARISONS.EXACTMATCH, "Sage", "sage", true)]
         [InlineData(ParameterFilter.COMPARISONS.EXACTMATCH, "Sage", "sag", false)]
-        [InlineData(ParameterFilter.COMPARISONS.CONTAINS, "Sage 50", "50", true)]
-        [InlineData(ParameterFilter.COMPARISONS.CONTAINS, "50", "Sage 50", false)]
-        [InlineData(ParameterFilter.COMPARISONS.DOESNOTCONTAIN, "Sage 50", "200", true)]
-        [InlineData(ParameterFilter.COMPARISONS.DOESNOTCONTAIN, "Sage 50", "50", false)]
+        [InlineData(ParameterFilter.COMPARISONS.CONTAINS, "50", "Sage 50", true)]
+        [InlineData(ParameterFilter.COMPARISONS.CONTAINS, "Sage 50", "", false)]
+        [InlineData(ParameterFilter.COMPARISONS.DOESNOTCONTAIN, "200", "Sage 50", true)]
+        [InlineData(ParameterFilter.COMPARISONS.DOESNOTCONTAIN, "50", "Sage 50", false)]
         [InlineData(ParameterFilter.COMPARISONS.ISNOT, "Sage", "Other", true)]
         [InlineData(ParameterFilter.COMPARISONS.ISNOT, "Sage", "SAGE", false)]
         public void ParameterFilterComparisons(ParameterFilter.COMPARISONS comparison, string value, string parameter, bool expected)
@@ -212,9 +212,10 @@ namespace Program.Tests
             repository.Add(dropped);
             repository.Add(known);
 
-            repository.LoadXMLFeedString(Feed, true);
+            repository.LoadXMLFeedString(Feed.Replace("<HTML>y</HTML>", "<HTML>café</HTML>"), true);
 
             List<LiveObject> all = repository.AllLiveObjects.ToList();
+            Assert.Equal("café", all[2].HTML);
             Assert.Equal(new[] { "For accountants", "Call us", "Wait", "9" }, all.Select(o => o.Subject));
             Assert.IsType<CallBack>(all[1]);
             Assert.Equal("Call back", ((CallBack)all[1]).Title);
@@ -251,6 +252,11 @@ namespace Program.Tests
             repository.LoadXMLFeedString(wrong, true);
             Assert.Equal(3, repository.AllLiveObjects.Count());
             Assert.Equal(6, rejected.Count);
+            repository.AllLiveObjects.First().Saved = true;
+            repository.LoadXMLFeedString(wrong, true);
+            repository.LoadXMLFeedString(wrong, true);
+            Assert.Equal(3, repository.AllLiveObjects.Count());
+            Assert.True(repository.AllLiveObjects.First().Saved);
         }
 
         [Fact]
@@ -324,6 +330,8 @@ namespace Program.Tests
             list.Add(b);
             list.Sort();
             Assert.Same(b, list[0]);
+            Assert.Equal(0, new LiveObjectComparer().Compare(b, b));
+            Assert.Equal(0, new LiveObjectComparer().Compare(b, Message("d", MessageType.NEXT)));
             Assert.True(list.Contains(Message("c", MessageType.ALERT)));
 
             list.MoveUp(list[0]);

@@ -26,7 +26,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Filters
             switch (Comparison)
             {
                 case COMPARISONS.DOESNOTCONTAIN:
-                    if (!target.Contains(val))
+                    if (!val.Contains(target))
                     {
                         Logging.Log("Matched Parameter {0}",AttributeName);
                         return true;
@@ -53,7 +53,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Filters
                     return false;
 
                 default: // CONTAINS
-                    if (target.Contains(val))
+                    if (val.Contains(target))
                     {
                         Logging.Log("Matched Parameter {0}", AttributeName);
                         return true;

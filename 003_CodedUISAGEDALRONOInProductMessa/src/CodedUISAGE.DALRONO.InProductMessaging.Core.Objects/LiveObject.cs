@@ -243,7 +243,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
                 return 0;
 
             if (x.Type == MessageType.NEXT && x.Read == false)
-                return -1;
+                return (y.Type == MessageType.NEXT && y.Read == false) ? 0 : -1;
 
             if (y.Type == MessageType.NEXT && y.Read == false)
                 return 1;

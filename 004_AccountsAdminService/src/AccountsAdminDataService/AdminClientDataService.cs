@@ -203,24 +203,27 @@ namespace AccountsAdminDataService
 
         private void CloseConnection(bool connectionLost)
         {
-            if (!connectionLost)
+            lock (_theDoor)
             {
-                try
+                if (!connectionLost)
                 {
-                    if ((_ac != null) && (_ac.IsConnected()))
+                    try
                     {
-                        _ac.Disconnect();
+                        if ((_ac != null) && (_ac.IsConnected()))
+                        {
+                            _ac.Disconnect();
+                        }
+                    }
+                    catch
+                    {
+                        // don't care about errors
                     }
                 }
-                catch
-                {
-                    // don't care about errors
-                }
-            }
 
-            IsConnected = false;
-            _ac = null;
-            _server = string.Empty;
+                IsConnected = false;
+                _ac = null;
+                _server = string.Empty;
+            }
         }
         #endregion
 
@@ -1328,7 +1331,13 @@ namespace AccountsAdminDataService
         private long GetTotalBackupSizeFunction()
         {
             long value = 0;
-            CheckDataServiceResult(_ac.GetTotalBackupBytes(ref value));
+            lock (_theDoor)
+            {
+                if (IsConnected)
+                {
+                    CheckDataServiceResult(_ac.GetTotalBackupBytes(ref value));
+                }
+            }
             return value;
         }
         #endregion

@@ -140,6 +140,8 @@ namespace teldaLix
 
         private List<FileHash> _hashes = new List<FileHash>();
         private DebugEventDelegate _DebugEventDelegate;
+        private DebugEventConnectionLostDelegate _DebugEventConnectionLostDelegate;
+        private Dictionary<UInt32, BackupRestoreNotificationDelegate> _BackupRestoreNotificationDelegates = new Dictionary<UInt32, BackupRestoreNotificationDelegate>();
         private DebugEventCallbackDelegate _DebugEventCallbackDelegate;
         private HashCallbackDelegate _HashCallbackDelegate;
         private int _majorVersion;
@@ -224,6 +226,7 @@ namespace teldaLix
         {
             IntPtr function = Marshal.GetFunctionPointerForDelegate(backupRestoreNotificationDelegate);
             int iResult = AdminRegisterBackupRestoreNotifications_v22(function, ref observerId);
+            _BackupRestoreNotificationDelegates[observerId] = backupRestoreNotificationDelegate;
             return ToServiceCallResult(iResult);
         }
 
@@ -233,6 +236,7 @@ namespace teldaLix
         public ServiceCallResult UnregisterBackupRestoreNotifications(UInt32 observerId)
         {
             int iResult = AdminUnregisterBackupRestoreNotifications_v22(observerId);
+            _BackupRestoreNotificationDelegates.Remove(observerId);
             return ToServiceCallResult(iResult);
         }
 
@@ -1060,7 +1064,7 @@ namespace teldaLix
                 {
                     _HashSetCompleteDelegate(_hashes);
                 }
-                _hashes.Clear();
+                _hashes = new List<FileHash>();
                 return;
             }
             FileHash record = new FileHash();
@@ -1081,6 +1085,7 @@ namespace teldaLix
                 IntPtr hashCallbackDelegatePtr = Marshal.GetFunctionPointerForDelegate(_HashCallbackDelegate);
                 RegisterDebugEventsCallback_v22(debugEventCallbackDelegatePtr, debugEventConnectionLostDelegatePtr, hashCallbackDelegatePtr);
                 _DebugEventDelegate = debugEventDelegate;
+                _DebugEventConnectionLostDelegate = debugEventConnectionLostDelegate;
             }
         }
 

@@ -87,7 +87,7 @@ namespace Sage.Expressions.Line50
 
 			double dfPrice = CalculatePrice(iType, value, ExchangeRate, PurchasePrice, SalesPrice, bHasStaticPrices, StaticPrice, iDP, rounder);
 
-			if (ConvertCurrency)
+			if (ConvertCurrency && bHasStaticPrices)
 			{
 				return System.Math.Round(ForeignCurrency.BaseToForeign(ExchangeRate, dfPrice), iDP);
 			}

@@ -182,7 +182,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
                 return null;
 
             LiveObjectList lol = null;
-            using (MemoryStream ms = new MemoryStream(System.Text.Encoding.ASCII.GetBytes(feedXML)))
+            using (MemoryStream ms = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(feedXML)))
             {
                 lol = DeserializeStream(ms);
             }
@@ -277,6 +277,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
                             newObj.Read = newMessageArea[lo.ID].Read;
                             newObj.Deleted = newMessageArea[lo.ID].Deleted;
                             newObj.Saved = newMessageArea[lo.ID].Saved;
+                            newMessageArea.Remove(lo.ID);
                         }
                         _objects.Objects.Add(newObj);
                     }

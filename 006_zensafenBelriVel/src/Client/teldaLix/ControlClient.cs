@@ -178,7 +178,10 @@ namespace teldaLix
 
         public void SelectControlConnectionActive()
         {
-            SelectConnection_v22(_controlConnectionId);
+            if (_majorVersion == 21)
+                SelectConnection_v21(_controlConnectionId);
+            else
+                SelectConnection_v22(_controlConnectionId);
         }
 
         void GetUsersCallback(UInt32 id, string username, string ip, string loginTime, string company)

@@ -28,8 +28,11 @@ namespace teldaLix
             uint processUpTimeMins,
             string machineName);
 
+        private static DiscoveryMessageDelegate _discoveryMessageDelegate;
+
         public DiscoveryClient(DiscoveryMessageDelegate discoveryMessageDelegate)
         {
+            _discoveryMessageDelegate = discoveryMessageDelegate;
             RegisterDiscoveryCallback_v22(Marshal.GetFunctionPointerForDelegate(discoveryMessageDelegate));
         }
     }

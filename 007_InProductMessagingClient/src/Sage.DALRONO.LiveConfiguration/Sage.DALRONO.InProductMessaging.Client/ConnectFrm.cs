@@ -383,13 +383,13 @@ namespace Sage.DALRONO.InProductMessaging.Client
 
         public void ConfigureLinks(CallWaitResponse cwr)
         {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new ConfigureLinksDelegate(this.ConfigureLinks), new object[] { cwr });
+                return;
+            }
             try
             {
-                if (this.InvokeRequired)
-                {
-                    this.Invoke(new ConfigureLinksDelegate(this.ConfigureLinks), new object[] { cwr });
-                    return;
-                }
                 flpLinks.SuspendLayout();
                 flpLinks.Controls.Clear();
                 if (cwr != null)

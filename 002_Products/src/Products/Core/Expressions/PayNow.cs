@@ -48,7 +48,7 @@ namespace Sage.Expressions.Line50
 
             // Encrypt the data
             Sage.cryptography.StringCipher cipher = new Sage.cryptography.StringCipher();
-            cipher.KeyFromHex = "6A1F3C9B72E04D58A1B6C3D2E9F08172635A4B3C2D1E0F9A8B7C6D5E4F302112";
+            cipher.KeyFromHex = System.Configuration.ConfigurationManager.AppSettings["SagePayCipherKey"] ?? Environment.GetEnvironmentVariable("SAGEPAY_CIPHER_KEY");
             cipher.IV = "3F2E1D0C9B8A79685746352413021F0E";
             sLandingPage = sLandingPage + cipher.Encrypt(output.ToString());
 
