@@ -203,23 +203,23 @@ namespace AccountsAdminDataService
 
         private void CloseConnection(bool connectionLost)
         {
-            lock (_theDoor)
+            if (!connectionLost)
             {
-                if (!connectionLost)
+                try
                 {
-                    try
+                    if ((_ac != null) && (_ac.IsConnected()))
                     {
-                        if ((_ac != null) && (_ac.IsConnected()))
-                        {
-                            _ac.Disconnect();
-                        }
-                    }
-                    catch
-                    {
-                        // don't care about errors
+                        _ac.Disconnect();
                     }
                 }
+                catch
+                {
+                    // don't care about errors
+                }
+            }
 
+            lock (_theDoor)
+            {
                 IsConnected = false;
                 _ac = null;
                 _server = string.Empty;
