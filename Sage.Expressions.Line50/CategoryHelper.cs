@@ -438,8 +438,7 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key, Category);
             if (Category == 7)
             {
-                double res = _CategoryBalancesYTD[key][6] + _CategoryBalancesYTD[key][7];
-                return res;
+                return _CategoryBalancesYTD[key][6] + _CategoryBalancesYTD[key][7];
             }
             return 0;
         }
@@ -456,8 +455,7 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key,Category);
             if (Category == 7)
             {
-                double res = _CategoryBalances[key][6] + _CategoryBalances[key][7];
-                return res;
+                return _CategoryBalances[key][6] + _CategoryBalances[key][7];
             }
             return 0;
         }
@@ -477,11 +475,9 @@ namespace Sage.Expressions.Line50
                 case 5:
                 case 6:
                 case 7:
-                    double res = _CategoryBalancesYTD[key][5] + _CategoryBalancesYTD[key][6] + _CategoryBalancesYTD[key][7];
-                    return res;
+                    return _CategoryBalancesYTD[key][5] + _CategoryBalancesYTD[key][6] + _CategoryBalancesYTD[key][7];
                 case 8:
-                    res = _CategoryBalancesYTD[key][5] + _CategoryBalancesYTD[key][6] + _CategoryBalancesYTD[key][7]+_CategoryBalancesYTD[key][8];
-                    return res;
+                    return _CategoryBalancesYTD[key][5] + _CategoryBalancesYTD[key][6] + _CategoryBalancesYTD[key][7]+_CategoryBalancesYTD[key][8];
             }
             return 0;
         }
@@ -501,11 +497,9 @@ namespace Sage.Expressions.Line50
                 case 5:
                 case 6:
                 case 7:
-                    double res = _CategoryBalances[key][5] + _CategoryBalances[key][6] + _CategoryBalances[key][7];
-                    return res;
+                    return _CategoryBalances[key][5] + _CategoryBalances[key][6] + _CategoryBalances[key][7];
                 case 8:
-                    res = _CategoryBalances[key][5] + _CategoryBalances[key][6] + _CategoryBalances[key][7]+_CategoryBalances[key][8];
-                    return res;
+                    return _CategoryBalances[key][5] + _CategoryBalances[key][6] + _CategoryBalances[key][7]+_CategoryBalances[key][8];
             }
             return 0;
         }
@@ -522,8 +516,7 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key,Category);
             if (Category == 9)
             {
-                double res = -(_CategoryBalancesYTD[key][2]+_CategoryBalancesYTD[key][3]+_CategoryBalancesYTD[key][4]+_CategoryBalancesYTD[key][1]) - PREV_YEAR_ADJ(Category, key);
-                return res;
+                return -(_CategoryBalancesYTD[key][2]+_CategoryBalancesYTD[key][3]+_CategoryBalancesYTD[key][4]+_CategoryBalancesYTD[key][1]) - PREV_YEAR_ADJ(Category, key);
             }
             return 0;
         }
@@ -540,8 +533,7 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key,Category);
             if (Category == 9)
             {
-                double res = -(_CategoryBalances[key][2] + _CategoryBalances[key][3] + _CategoryBalances[key][4] + _CategoryBalances[key][1]);
-                return res;
+                return -(_CategoryBalances[key][2] + _CategoryBalances[key][3] + _CategoryBalances[key][4] + _CategoryBalances[key][1]);
             }
             return 0;
         }
@@ -557,8 +549,7 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key, Category);
             if (Category == 9)
             {
-                double res = -(_CategoryBalancesBF[key][1] + _CategoryBalancesBF[key][2] + _CategoryBalancesBF[key][3] + _CategoryBalancesBF[key][4]);
-                return res;
+                return -(_CategoryBalancesBF[key][1] + _CategoryBalancesBF[key][2] + _CategoryBalancesBF[key][3] + _CategoryBalancesBF[key][4]);
             }
             return 0;
         }
@@ -576,8 +567,7 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key,Category);
             if (Category == 9)
             {
-                double res = -(_CategoryBalances[key][1]) - (_CategoryBalances[key][9]) - (_CategoryBalances[key][2]) - (_CategoryBalances[key][3]) - (_CategoryBalances[key][4]);
-                return res;
+                return -(_CategoryBalances[key][1]) - (_CategoryBalances[key][9]) - (_CategoryBalances[key][2]) - (_CategoryBalances[key][3]) - (_CategoryBalances[key][4]);
             }
             return 0;
         }
@@ -594,8 +584,7 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key,Category);
             if (Category == 9)
             {
-                double res = -(_CategoryBalancesYTD[key][1]) - (_CategoryBalancesYTD[key][9]) - (_CategoryBalancesYTD[key][2]) - (_CategoryBalancesYTD[key][3]) - (_CategoryBalancesYTD[key][4]);
-                return res;
+                return -(_CategoryBalancesYTD[key][1]) - (_CategoryBalancesYTD[key][9]) - (_CategoryBalancesYTD[key][2]) - (_CategoryBalancesYTD[key][3]) - (_CategoryBalancesYTD[key][4]);
             }
             return 0;
         }
@@ -612,13 +601,11 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key,Category);
             if (Category == 3)
             {
-                double res = _CategoryBalances[key][1] - _CategoryBalances[key][2] - _CategoryBalances[key][3];
-                return res;
+                return _CategoryBalances[key][1] - _CategoryBalances[key][2] - _CategoryBalances[key][3];
             }
             if (Category == 9)
             {
-                double res = _CategoryBalances[key][1] - _CategoryBalances[key][2] - _CategoryBalances[key][3] - _CategoryBalances[key][4];
-                return res;
+                return _CategoryBalances[key][1] - _CategoryBalances[key][2] - _CategoryBalances[key][3] - _CategoryBalances[key][4];
             }
             return 0;
         }
@@ -635,13 +622,11 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key,Category);
             if (Category == 3)
             {
-                double res = _CategoryBalancesYTD[key][1] - _CategoryBalancesYTD[key][2] - _CategoryBalancesYTD[key][3];
-                return res;
+                return _CategoryBalancesYTD[key][1] - _CategoryBalancesYTD[key][2] - _CategoryBalancesYTD[key][3];
             }
             if (Category == 9)
             {
-                double res = _CategoryBalancesYTD[key][1] - _CategoryBalancesYTD[key][2] - _CategoryBalancesYTD[key][3] - _CategoryBalancesYTD[key][4];
-                return res;
+                return _CategoryBalancesYTD[key][1] - _CategoryBalancesYTD[key][2] - _CategoryBalancesYTD[key][3] - _CategoryBalancesYTD[key][4];
             }
             return 0;
         }
@@ -658,13 +643,11 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key,Category);
             if (Category == 3)
             {
-                double res = _CategoryPriorYear[key][1] + _CategoryPriorYear[key][2] + _CategoryPriorYear[key][3];
-                return res;
+                return _CategoryPriorYear[key][1] + _CategoryPriorYear[key][2] + _CategoryPriorYear[key][3];
             }
             if (Category == 9)
             {
-                double res = _CategoryPriorYear[key][1] + _CategoryPriorYear[key][2] + _CategoryPriorYear[key][3] + _CategoryPriorYear[key][4];
-                return res;
+                return _CategoryPriorYear[key][1] + _CategoryPriorYear[key][2] + _CategoryPriorYear[key][3] + _CategoryPriorYear[key][4];
             }
             return 0;
         }
@@ -681,13 +664,11 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key,Category);
             if (Category == 3)
             {
-                double res = _CategoryPriorYearYTD[key][1] + _CategoryPriorYearYTD[key][2] + _CategoryPriorYearYTD[key][3];
-                return res;
+                return _CategoryPriorYearYTD[key][1] + _CategoryPriorYearYTD[key][2] + _CategoryPriorYearYTD[key][3];
             }
             if (Category == 9)
             {
-                double res = _CategoryPriorYearYTD[key][1] + _CategoryPriorYearYTD[key][2] + _CategoryPriorYearYTD[key][3] + _CategoryPriorYearYTD[key][4];
-                return res;
+                return _CategoryPriorYearYTD[key][1] + _CategoryPriorYearYTD[key][2] + _CategoryPriorYearYTD[key][3] + _CategoryPriorYearYTD[key][4];
             }
             return 0;
         }
@@ -704,13 +685,11 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key,Category);
             if (Category == 3)
             {
-                double res = _CategoryRatio[key][1] - _CategoryRatio[key][2] - _CategoryRatio[key][3];
-                return res;
+                return _CategoryRatio[key][1] - _CategoryRatio[key][2] - _CategoryRatio[key][3];
             }
             if (Category == 9)
             {
-                double res = _CategoryRatio[key][1] - _CategoryRatio[key][2] - _CategoryRatio[key][3] - _CategoryRatio[key][4];
-                return res;
+                return _CategoryRatio[key][1] - _CategoryRatio[key][2] - _CategoryRatio[key][3] - _CategoryRatio[key][4];
             }
             return 0;
         }
@@ -727,13 +706,11 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key,Category);
             if (Category == 3)
             {
-                double res = _CategoryRatioYTD[key][1] - _CategoryRatioYTD[key][2] - _CategoryRatioYTD[key][3];
-                return res;
+                return _CategoryRatioYTD[key][1] - _CategoryRatioYTD[key][2] - _CategoryRatioYTD[key][3];
             }
             if (Category == 9)
             {
-                double res = _CategoryRatioYTD[key][1] - _CategoryRatioYTD[key][2] - _CategoryRatioYTD[key][3] - _CategoryRatioYTD[key][4];
-                return res;
+                return _CategoryRatioYTD[key][1] - _CategoryRatioYTD[key][2] - _CategoryRatioYTD[key][3] - _CategoryRatioYTD[key][4];
             }
             return 0;
         }
@@ -750,13 +727,11 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key, Category);
             if (Category == 3)
             {
-                double res = _CategoryBudget[key][1] - _CategoryBudget[key][2] - _CategoryBudget[key][3];
-                return res;
+                return _CategoryBudget[key][1] - _CategoryBudget[key][2] - _CategoryBudget[key][3];
             }
             if (Category == 9)
             {
-                double res = _CategoryBudget[key][1] - _CategoryBudget[key][2] - _CategoryBudget[key][3] - _CategoryBudget[key][4];
-                return res;
+                return _CategoryBudget[key][1] - _CategoryBudget[key][2] - _CategoryBudget[key][3] - _CategoryBudget[key][4];
             }
             return 0;
         }
@@ -773,13 +748,11 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key, Category);
             if (Category == 3)
             {
-                double res = _CategoryBudgetYTD[key][1] - _CategoryBudgetYTD[key][2] - _CategoryBudgetYTD[key][3];
-                return res;
+                return _CategoryBudgetYTD[key][1] - _CategoryBudgetYTD[key][2] - _CategoryBudgetYTD[key][3];
             }
             if (Category == 9)
             {
-                double res = _CategoryBudgetYTD[key][1] - _CategoryBudgetYTD[key][2] - _CategoryBudgetYTD[key][3] - _CategoryBudgetYTD[key][4];
-                return res;
+                return _CategoryBudgetYTD[key][1] - _CategoryBudgetYTD[key][2] - _CategoryBudgetYTD[key][3] - _CategoryBudgetYTD[key][4];
             }
             return 0;
         }
@@ -796,13 +769,11 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key, Category);
             if (Category == 3)
             {
-                double res = _CategoryPriorYear[key][1] - _CategoryPriorYear[key][2] - _CategoryPriorYear[key][3];
-                return res;
+                return _CategoryPriorYear[key][1] - _CategoryPriorYear[key][2] - _CategoryPriorYear[key][3];
             }
             if (Category == 9)
             {
-                double res = _CategoryPriorYear[key][1] - _CategoryPriorYear[key][2] - _CategoryPriorYear[key][3] - _CategoryPriorYear[key][4];
-                return res;
+                return _CategoryPriorYear[key][1] - _CategoryPriorYear[key][2] - _CategoryPriorYear[key][3] - _CategoryPriorYear[key][4];
             }
             return 0;
         }
@@ -819,13 +790,11 @@ namespace Sage.Expressions.Line50
             ConstructKeyBuckets(key, Category);
             if (Category == 3)
             {
-                double res = _CategoryPriorYearYTD[key][1] - _CategoryPriorYearYTD[key][2] - _CategoryPriorYearYTD[key][3];
-                return res;
+                return _CategoryPriorYearYTD[key][1] - _CategoryPriorYearYTD[key][2] - _CategoryPriorYearYTD[key][3];
             }
             if (Category == 9)
             {
-                double res = _CategoryPriorYearYTD[key][1] - _CategoryPriorYearYTD[key][2] - _CategoryPriorYearYTD[key][3] - _CategoryPriorYearYTD[key][4];
-                return res;
+                return _CategoryPriorYearYTD[key][1] - _CategoryPriorYearYTD[key][2] - _CategoryPriorYearYTD[key][3] - _CategoryPriorYearYTD[key][4];
             }
             return 0;
         }

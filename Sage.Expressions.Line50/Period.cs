@@ -145,9 +145,7 @@ namespace Sage.Expressions.Line50
         [NumericalSchemaDetails(2)]
         public double PeriodValue(IExpressionEnvironment env, string Prefix, int PeriodID)
         {
-            string ColumnName;
-            ColumnName = Prefix + PeriodID.ToString();
-            return (Convert.ToDouble(env.Fields[ColumnName].Value));
+            return Convert.ToDouble(env.Fields[Prefix + PeriodID.ToString()].Value);
         }
     }
 }
