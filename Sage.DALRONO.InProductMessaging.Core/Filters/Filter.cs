@@ -26,7 +26,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Filters
 
         public virtual void FilterString(StringBuilder sb, bool inQuotes = false)
         {
-            sb.AppendFormat("(", GroupOperator);
+            sb.Append("(");
             foreach (var filter in Children)
             {
                 if (filter is GroupFilter)

@@ -27,15 +27,15 @@ namespace Sage.DALRONO.InProductMessaging.Core.Filters
         public override void FilterString(StringBuilder sb, bool inQuotes = false)
         {
             sb.Append("NOT (");
-            Filter _target = Children.Count > 0 ? Children[0] : this._target;
+            Filter target = Children.Count > 0 ? Children[0] : _target;
 
-            if (_target is GroupFilter)
+            if (target is GroupFilter)
             {
-                (_target as GroupFilter).FilterString(sb);
+                (target as GroupFilter).FilterString(sb);
             }
-            else if (_target is ParameterFilter)
+            else if (target is ParameterFilter)
             {
-                sb.Append((_target as ParameterFilter).ToString());
+                sb.Append((target as ParameterFilter).ToString());
             }
 
             sb.Append(")");

@@ -12,7 +12,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
     /// <seealso cref="Sage.DALRONO.InProductMessaging.Core.Objects.Messages"/>
     public class LiveObjectList
     {
-        private LiveObjectComparer c = new LiveObjectComparer();
+        private LiveObjectComparer _comparer = new LiveObjectComparer();
 
         /// <summary>
         /// List of LiveObject
@@ -33,7 +33,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
         public void Sort()
         {
             if (Objects != null)
-                Objects.Sort(c);
+                Objects.Sort(_comparer);
         }
 
         /// <summary>

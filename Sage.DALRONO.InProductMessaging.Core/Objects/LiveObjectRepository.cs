@@ -181,12 +181,10 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
             if (string.IsNullOrEmpty(feedXML) == true)
                 return null;
 
-            LiveObjectList lol = null;
             using (MemoryStream ms = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(feedXML)))
             {
-                lol = DeserializeStream(ms);
+                return DeserializeStream(ms);
             }
-            return lol;
         }
 
         /// <summary>
@@ -226,13 +224,10 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
         /// </summary> 
         protected LiveObjectList DeserializeFile(String filePath)
         {
-            LiveObjectList lol = null;
-
             using (FileStream fs = this.GetFileStream(filePath))
             {
-                lol = DeserializeStream(fs);
+                return DeserializeStream(fs);
             }
-            return lol;
         }
 
         /// <summary>

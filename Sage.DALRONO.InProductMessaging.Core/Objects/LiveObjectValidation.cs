@@ -27,8 +27,6 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
                 _rsa.FromXmlString(PUBLICKEY);
             }
 
-            bool retVal = false;
-
             try
             {
                 UTF8Encoding ByteConverter = new UTF8Encoding();
@@ -40,8 +38,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
                 SHA1Managed hasher = new SHA1Managed();
                 byte[] hashedbytes = hasher.ComputeHash(c);
                 byte[] signedbytes = Convert.FromBase64String(m.Signature);
-                retVal = _rsa.VerifyHash(hashedbytes, null, signedbytes);
-                return retVal;
+                return _rsa.VerifyHash(hashedbytes, null, signedbytes);
             }
             catch
             {
