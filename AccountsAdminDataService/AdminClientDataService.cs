@@ -31,7 +31,7 @@ namespace AccountsAdminDataService
         private AdminClient _ac;
         private bool _isConnected;
         private string _server = string.Empty;
-        private readonly object _theDoor = new object();
+        private readonly object _connectionLock = new object();
         #region Construction, Connection, Disconnection 
         /// <summary>
         /// Connect to users on the given server.
@@ -69,8 +69,7 @@ namespace AccountsAdminDataService
         /// <returns></returns>
         public ServiceResultMessageEnum Connect_Raw(string host, string appName)
         {
-            const bool isRaw = true;
-            return ConnectInternal(host, appName, DefaultMajorVersion, isRaw);
+            return ConnectInternal(host, appName, DefaultMajorVersion, true);
         }
  
         /// <summary>
@@ -218,7 +217,7 @@ namespace AccountsAdminDataService
                 }
             }
 
-            lock (_theDoor)
+            lock (_connectionLock)
             {
                 IsConnected = false;
                 _ac = null;
@@ -485,9 +484,7 @@ namespace AccountsAdminDataService
                     HmrcSubmissionsEnabled = settings.HmrcSubmissionsEnabled,
                 };
 
-                ServiceCallResult dataServiceResult = _ac.SetBackupTypeSettings(dataServiceSettings);
-
-                result = (ServiceResultMessageEnum)dataServiceResult;
+                result = (ServiceResultMessageEnum)_ac.SetBackupTypeSettings(dataServiceSettings);
             }
         }
         #endregion
@@ -1117,17 +1114,16 @@ namespace AccountsAdminDataService
         /// <returns>Int - count.</returns>
         public int GetFetchCount<T>(IEnumerable<FilterDescriptor> filters = null)
         {
-            lock (_theDoor)
+            lock (_connectionLock)
             {
-                var count = (uint)0;
+                uint count = 0;
 
                 if (IsConnected)
                 {
                     var filterCriteria = GetFilterCriterion(filters);
 
                     ServiceCallResult result = ServiceCallResult.Success;
-                    string itemTypeName = typeof(T).Name;
-                    switch (itemTypeName)
+                    switch (typeof(T).Name)
                     {
                         case "CompanyOverviewItem":
                         case "CompanyItem":
@@ -1164,7 +1160,7 @@ namespace AccountsAdminDataService
                                     SortDescriptionCollection sortDescriptions = null,
                                     IEnumerable<FilterDescriptor> filters = null)
         {
-            lock (_theDoor)
+            lock (_connectionLock)
             {
                 var result = ServiceResultMessageEnum.Unknown;
                 uint count = 0;
@@ -1178,8 +1174,7 @@ namespace AccountsAdminDataService
                     uint startIndex1 = (uint) startIndex;
                     uint pageCount1 = (uint) pageCount;
 
-                    string itemTypeName = typeof (T).Name;
-                    switch (itemTypeName)
+                    switch (typeof(T).Name)
                     {
                         case "CompanyOverviewItem":
                             results = LoadCompanyOverviewItems(startIndex1, pageCount1, sortCriteria,
@@ -1230,8 +1225,7 @@ namespace AccountsAdminDataService
             foreach (var filter in filters)
             {
                 var filterCriterion = new FilterCriterion {Value = filter.Value};
-                FilterOperator op = GetOperator(filter.Operator);
-                filterCriterion.Operator = op;
+                filterCriterion.Operator = GetOperator(filter.Operator);
                 var columnExist = Enum.TryParse(filter.Column, true, out ColumnName column);
                 
                 if (columnExist)
@@ -1307,8 +1301,7 @@ namespace AccountsAdminDataService
         public bool DeleteObjects<T>(IEnumerable<uint> selectedIds, bool deleteSelection)
         {
             ServiceCallResult result= ServiceCallResult.Success;
-            string itemTypeName = typeof(T).Name;
-            switch (itemTypeName)
+            switch (typeof(T).Name)
             {
                 case "BackupItem": 
                     result = _ac.DeleteData<Backup>(selectedIds.ToList(), deleteSelection);
@@ -1331,7 +1324,7 @@ namespace AccountsAdminDataService
         private long GetTotalBackupSizeFunction()
         {
             long value = 0;
-            lock (_theDoor)
+            lock (_connectionLock)
             {
                 if (IsConnected)
                 {
