@@ -307,7 +307,7 @@ namespace teldaLix
             {
                 SetSortsAndFilters(null, filterCriteria);
                 IntPtr objectType = Marshal.StringToHGlobalAnsi(typeof(T).Name);
-                ServiceCallResult result = ToServiceCallResult(AdminGetCount_v22(objectType, ref count)); ;
+                ServiceCallResult result = ToServiceCallResult(AdminGetCount_v22(objectType, ref count));
                 Marshal.FreeHGlobal(objectType);
                 AdminClearSortCriteria_v22();
                 AdminClearFilterCriteria_v22();
@@ -535,13 +535,13 @@ namespace teldaLix
             }
             if( query == "Company" )
             {
-                Company company2 = new Company();
-                company2.Id = id;
-                company2.Path = path;
-                company2.BackupEnabled = backupEnabled;
-                company2.CompanyName = company;
-                company2.DataVersion = version;
-                _companies.Add(company2);
+                Company entry = new Company();
+                entry.Id = id;
+                entry.Path = path;
+                entry.BackupEnabled = backupEnabled;
+                entry.CompanyName = company;
+                entry.DataVersion = version;
+                _companies.Add(entry);
             }
         }
 
@@ -659,8 +659,7 @@ namespace teldaLix
             lock (_lock)
             {
                 int iResult = SetDataServiceRegSettings_v22(dataServiceRegSettings.m_DataServiceLoggingEnabled, dataServiceRegSettings.m_LogErrors, dataServiceRegSettings.m_LogWarnings, dataServiceRegSettings.m_LogInformation, dataServiceRegSettings.m_LogVerbose, dataServiceRegSettings.m_LogGeneral, dataServiceRegSettings.m_LogCloud, dataServiceRegSettings.m_LogHttpRequest, dataServiceRegSettings.m_LogVerbQueue, dataServiceRegSettings.m_LogBackgroundTasks, dataServiceRegSettings.m_LogFileIO, dataServiceRegSettings.m_DisableLogFileTruncation, dataServiceRegSettings.m_ControlServiceLoggingEnabled, dataServiceRegSettings.m_DisableUdp, dataServiceRegSettings.m_DisableTrafficEncryption, dataServiceRegSettings.m_RequestTimeoutEnabled, dataServiceRegSettings.m_RequestTimeoutMs, dataServiceRegSettings.m_DisableCrashDumps, dataServiceRegSettings.m_DisableClientNotifications, dataServiceRegSettings.m_EnableBackupLogging, dataServiceRegSettings.m_EnableRestoreLogging, dataServiceRegSettings.m_RetainSnapshots);
-                ServiceCallResult result = ToServiceCallResult(iResult);
-                return result;
+                return ToServiceCallResult(iResult);
             }
         }
 
@@ -704,8 +703,7 @@ namespace teldaLix
                 int iResult = DownloadServerFile_v22(serverPathPtr, localPathPtr);
                 Marshal.FreeHGlobal(serverPathPtr);
                 Marshal.FreeHGlobal(localPathPtr);
-                ServiceCallResult result = ToServiceCallResult(iResult);
-                return result;
+                return ToServiceCallResult(iResult);
             }
         }
 
@@ -721,8 +719,7 @@ namespace teldaLix
                 int iResult = UploadServerFile_v22(localPathPtr, serverPathPtr);
                 Marshal.FreeHGlobal(localPathPtr);
                 Marshal.FreeHGlobal(serverPathPtr);
-                ServiceCallResult result = ToServiceCallResult(iResult);
-                return result;
+                return ToServiceCallResult(iResult);
             }
         }
 
@@ -984,7 +981,7 @@ namespace teldaLix
         [DllImport("sg50AdminDll_v22.dll", EntryPoint = "AuthenticateCredentials")]
         static extern int AuthenticateCredentials_v22(int authScheme, IntPtr user, IntPtr password, IntPtr domain);
 
-        private delegate void QueryCrashDumpsDelegate(string dataServiceInfo);
+        private delegate void QueryCrashDumpsDelegate(string dumpfile);
 
         private void OnQueryCrashDumpsCallback(string dumpfile)
         {
@@ -1034,24 +1031,24 @@ namespace teldaLix
                                          uint position, uint size, uint bytesWritten, uint accessMode,
                                          uint shareMode, uint creationDisposition, uint flagsAndAttributes, bool fFileExistsCheck)
         {
-            DebugEvent dummy = new DebugEvent();
-            dummy.m_DebugHookType = (eDebugHookType)debugHookType;
-            dummy.m_DataPath = dataPath;
-            dummy.m_DatasetId = datasetId;
-            dummy.m_File = file;
-            dummy.m_Scope = scope;
-            dummy.m_SyncState = syncState;
-            dummy.m_NewSyncState = newSyncState;
-            dummy.m_Description = description;
-            dummy.m_Position = position;
-            dummy.m_Size = size;
-            dummy.m_BytesWritten = bytesWritten;
-            dummy.m_AccessMode = accessMode;
-            dummy.m_ShareMode = shareMode;
-            dummy.m_CreationDisposition = creationDisposition;
-            dummy.m_FlagsAndAttributes = flagsAndAttributes;
-            dummy.m_fFileExistsCheck = fFileExistsCheck;
-            _DebugEventDelegate(host, dummy);
+            DebugEvent debugEvent = new DebugEvent();
+            debugEvent.m_DebugHookType = (eDebugHookType)debugHookType;
+            debugEvent.m_DataPath = dataPath;
+            debugEvent.m_DatasetId = datasetId;
+            debugEvent.m_File = file;
+            debugEvent.m_Scope = scope;
+            debugEvent.m_SyncState = syncState;
+            debugEvent.m_NewSyncState = newSyncState;
+            debugEvent.m_Description = description;
+            debugEvent.m_Position = position;
+            debugEvent.m_Size = size;
+            debugEvent.m_BytesWritten = bytesWritten;
+            debugEvent.m_AccessMode = accessMode;
+            debugEvent.m_ShareMode = shareMode;
+            debugEvent.m_CreationDisposition = creationDisposition;
+            debugEvent.m_FlagsAndAttributes = flagsAndAttributes;
+            debugEvent.m_fFileExistsCheck = fFileExistsCheck;
+            _DebugEventDelegate(host, debugEvent);
         }
 
         private delegate void HashCallbackDelegate(UInt32 op, string datasetId, string host, string file, string hash);

@@ -55,23 +55,23 @@ namespace teldaLix
 
         public ServiceCallResult Connect(string host, int majorVersion, string appName)
         {
-            IntPtr _host = Marshal.StringToHGlobalAnsi(host);
-            IntPtr _appName = Marshal.StringToHGlobalAnsi(appName);
+            IntPtr hostPtr = Marshal.StringToHGlobalAnsi(host);
+            IntPtr appNamePtr = Marshal.StringToHGlobalAnsi(appName);
             int result = 9;
 
             if (majorVersion == 21)
             {
                 SelectConnection_v21(_controlConnectionId);
-                result = ControlConnect_v21(_host, _appName);
+                result = ControlConnect_v21(hostPtr, appNamePtr);
             }
             if (majorVersion == 22)
             {
                 SelectConnection_v22(_controlConnectionId);
-                result = ControlConnect_v22(_host, _appName);
+                result = ControlConnect_v22(hostPtr, appNamePtr);
             }
 
-            Marshal.FreeHGlobal(_host);
-            Marshal.FreeHGlobal(_appName);
+            Marshal.FreeHGlobal(hostPtr);
+            Marshal.FreeHGlobal(appNamePtr);
 
             if (result == 1)
                 _majorVersion = majorVersion;
@@ -81,42 +81,42 @@ namespace teldaLix
 
         public ServiceCallResult ShutdownDataService(string host)
         {
-            IntPtr _host = Marshal.StringToHGlobalAnsi(host);
+            IntPtr hostPtr = Marshal.StringToHGlobalAnsi(host);
             int result = 9;
 
             if (_majorVersion == 21)
             {
                 SelectConnection_v21(_controlConnectionId);
-                result = ControlShutdownDataService_v21(_host);
+                result = ControlShutdownDataService_v21(hostPtr);
             }
             if (_majorVersion == 22)
             {
                 SelectConnection_v22(_controlConnectionId);
-                result = ControlShutdownDataService_v22(_host);
+                result = ControlShutdownDataService_v22(hostPtr);
             }
 
-            Marshal.FreeHGlobal(_host);
+            Marshal.FreeHGlobal(hostPtr);
 
             return AdminClient.ToServiceCallResult(result);
         }
 
         public ServiceCallResult StartDataService(string host)
         {
-            IntPtr _host = Marshal.StringToHGlobalAnsi(host);
+            IntPtr hostPtr = Marshal.StringToHGlobalAnsi(host);
             int result = 9;
 
             if (_majorVersion == 21)
             {
                 SelectConnection_v21(_controlConnectionId);
-                result = ControlStartDataService_v21(_host);
+                result = ControlStartDataService_v21(hostPtr);
             }
             if (_majorVersion == 22)
             {
                 SelectConnection_v22(_controlConnectionId);
-                result = ControlStartDataService_v22(_host);
+                result = ControlStartDataService_v22(hostPtr);
             }
 
-            Marshal.FreeHGlobal(_host);
+            Marshal.FreeHGlobal(hostPtr);
 
             return AdminClient.ToServiceCallResult(result);
         }
@@ -124,21 +124,21 @@ namespace teldaLix
         public ServiceCallResult GetDataServiceStatus(string host, ref ServiceStatus status)
         {
             uint st = 0;
-            IntPtr _host = Marshal.StringToHGlobalAnsi(host);
+            IntPtr hostPtr = Marshal.StringToHGlobalAnsi(host);
             int result = 9;
 
             if (_majorVersion == 21)
             {
                 SelectConnection_v21(_controlConnectionId);
-                result = ControlGetServiceStatus_v21(_host, ref st);
+                result = ControlGetServiceStatus_v21(hostPtr, ref st);
             }
             if (_majorVersion == 22)
             {
                 SelectConnection_v22(_controlConnectionId);
-                result = ControlGetServiceStatus_v22(_host, ref st);
+                result = ControlGetServiceStatus_v22(hostPtr, ref st);
             }
 
-            Marshal.FreeHGlobal(_host);
+            Marshal.FreeHGlobal(hostPtr);
 
             status = (ServiceStatus)st;
 
@@ -153,21 +153,21 @@ namespace teldaLix
             _users.Clear();
 
             IntPtr cb = Marshal.GetFunctionPointerForDelegate(_GetUsersDelegate);
-            IntPtr _host = Marshal.StringToHGlobalAnsi(host);
+            IntPtr hostPtr = Marshal.StringToHGlobalAnsi(host);
             int result = 9;
 
             if (_majorVersion == 21)
             {
                 SelectConnection_v21(_controlConnectionId);
-                result = ControlGetConnectedUsers_v21(_host, cb);
+                result = ControlGetConnectedUsers_v21(hostPtr, cb);
             }
             if (_majorVersion == 22)
             {
                 SelectConnection_v22(_controlConnectionId);
-                result = ControlGetConnectedUsers_v22(_host, cb);
+                result = ControlGetConnectedUsers_v22(hostPtr, cb);
             }
 
-            Marshal.FreeHGlobal(_host);
+            Marshal.FreeHGlobal(hostPtr);
 
             ServiceCallResult ret = AdminClient.ToServiceCallResult(result);
             if (ret == ServiceCallResult.Success)
