@@ -148,7 +148,7 @@ namespace Sage.DALRONO.InProductMessaging.Client
                         string serial = string.Empty;
                         if (_client.Parameters != null)
                         {
-                            serial = _client.Parameters.GetParameter("Serial Number");
+                            serial = _client.Parameters.GetParameter(CallWaitTimesClient.CallWaitDefines.SerialNumber);
                         }
 
                         if (string.IsNullOrEmpty(serial))
@@ -176,15 +176,15 @@ namespace Sage.DALRONO.InProductMessaging.Client
             }
         }
 
-        private void _callWaitClient_CallBackRequestResponse(CallBackResponse cwr)
+        private void _callWaitClient_CallBackRequestResponse(CallBackResponse cbr)
         {
-            if (cwr == null)
+            if (cbr == null)
             {
                 ConnectMessage.Show("Error Requesting Call Back", "The Call Back could not be requested at the moment. Please try again later", this);
             }
             else
             {
-                ConnectMessage.Show("Call Back Request", cwr.Status, this);
+                ConnectMessage.Show("Call Back Request", cbr.Status, this);
             }
         }
 
@@ -194,7 +194,7 @@ namespace Sage.DALRONO.InProductMessaging.Client
             string serial = String.Empty;
             if (_client != null && _client.Parameters != null)
             {
-                serial = _client.Parameters.GetParameter("Serial Number");
+                serial = _client.Parameters.GetParameter(CallWaitTimesClient.CallWaitDefines.SerialNumber);
                 if (!String.IsNullOrEmpty(serial))
                 {
                     _callWaitClient = new CallWaitTimesClient(serial);
@@ -394,8 +394,6 @@ namespace Sage.DALRONO.InProductMessaging.Client
                 flpLinks.Controls.Clear();
                 if (cwr != null)
                 {
-                    Font f = new Font(this.Font.FontFamily, 9);
-
                     // call back
                     if (cwr.CallBackAllowed)
                     {
@@ -475,7 +473,7 @@ namespace Sage.DALRONO.InProductMessaging.Client
                 case MessageType.ALERT:
                     if (read == true)
                     {
-                        return ((Resources.Alert_washed));
+                        return Resources.Alert_washed;
                     }
                     else
                     {
@@ -484,7 +482,7 @@ namespace Sage.DALRONO.InProductMessaging.Client
                 case MessageType.SUPPORTNEWS:
                     if (read == true)
                     {
-                        return ((Resources.support_washed));
+                        return Resources.support_washed;
                     }
                     else
                     {
@@ -493,7 +491,7 @@ namespace Sage.DALRONO.InProductMessaging.Client
                 case MessageType.SAGENEWS:
                     if (read == true)
                     {
-                        return ((Resources.News_washed));
+                        return Resources.News_washed;
                     }
                     else
                     {

@@ -19,7 +19,7 @@ namespace Sage.DALRONO.InProductMessaging.Client.Net
         public delegate void OnCallWaitResponse(CallWaitResponse cwr);
         public event OnCallWaitResponse CallWaitUpdated;
 
-        public delegate void OnCallBackRequestResponse(CallBackResponse cwr);
+        public delegate void OnCallBackRequestResponse(CallBackResponse cbr);
         public event OnCallBackRequestResponse CallBackRequestResponse;
 
         private Timer _tick = new Timer();
@@ -139,7 +139,7 @@ namespace Sage.DALRONO.InProductMessaging.Client.Net
                         client.Headers.Add(HttpRequestHeader.Accept, "application/xml,text/xml");
                         client.Headers.Add(HttpRequestHeader.UserAgent, "Sage.DALRONO.Accounts");
                         client.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
-                        client.UploadStringCompleted += new UploadStringCompletedEventHandler(client_UploadStringCompleted2);
+                        client.UploadStringCompleted += new UploadStringCompletedEventHandler(client_CallBackUploadStringCompleted);
                         client.UploadStringAsync(new Uri(_callBackUrl), query);
                         return true;
                     }
@@ -180,7 +180,7 @@ namespace Sage.DALRONO.InProductMessaging.Client.Net
             Logging.Log("Call Wait Times Timer Starting");
         }
 
-        void client_UploadStringCompleted2(object sender, UploadStringCompletedEventArgs e)
+        void client_CallBackUploadStringCompleted(object sender, UploadStringCompletedEventArgs e)
         {
             try
             {
