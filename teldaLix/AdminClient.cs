@@ -185,7 +185,7 @@ namespace teldaLix
             int iResult = AdminConnect_v22(hostPtr, appNamePtr);
             Marshal.FreeHGlobal(hostPtr);
             Marshal.FreeHGlobal(appNamePtr);
-            if (iResult == 1)
+            if (iResult == (int)ServiceCallResult.Success)
             {
                 _majorVersion = V22;
             }
@@ -196,7 +196,7 @@ namespace teldaLix
         {
             IntPtr hostPtr = Marshal.StringToHGlobalAnsi(host);
             IntPtr appNamePtr = Marshal.StringToHGlobalAnsi(appName);
-            int iResult = 9;
+            int iResult = (int)ServiceCallResult.UnknownVersion;
             if (majorVersion == V21)
             {
                 iResult = AdminConnect_Raw_v21(hostPtr, appNamePtr);
@@ -207,7 +207,7 @@ namespace teldaLix
             }
             Marshal.FreeHGlobal(hostPtr);
             Marshal.FreeHGlobal(appNamePtr);
-            if (iResult == 1)
+            if (iResult == (int)ServiceCallResult.Success)
             {
                 _majorVersion= majorVersion;
             }
@@ -609,7 +609,7 @@ namespace teldaLix
             lock (_lock)
             {
                 IntPtr function = Marshal.GetFunctionPointerForDelegate(_GetProxySettingsDelegate);
-                int iResult = 9;
+                int iResult = (int)ServiceCallResult.UnknownVersion;
                 if (_majorVersion == V21)
                 {
                     iResult = AdminGetProxySettings_v21(function);

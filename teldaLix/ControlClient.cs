@@ -57,7 +57,7 @@ namespace teldaLix
         {
             IntPtr hostPtr = Marshal.StringToHGlobalAnsi(host);
             IntPtr appNamePtr = Marshal.StringToHGlobalAnsi(appName);
-            int result = 9;
+            int result = (int)ServiceCallResult.UnknownVersion;
 
             if (majorVersion == 21)
             {
@@ -73,7 +73,7 @@ namespace teldaLix
             Marshal.FreeHGlobal(hostPtr);
             Marshal.FreeHGlobal(appNamePtr);
 
-            if (result == 1)
+            if (result == (int)ServiceCallResult.Success)
                 _majorVersion = majorVersion;
 
             return AdminClient.ToServiceCallResult(result);
@@ -82,7 +82,7 @@ namespace teldaLix
         public ServiceCallResult ShutdownDataService(string host)
         {
             IntPtr hostPtr = Marshal.StringToHGlobalAnsi(host);
-            int result = 9;
+            int result = (int)ServiceCallResult.UnknownVersion;
 
             if (_majorVersion == 21)
             {
@@ -103,7 +103,7 @@ namespace teldaLix
         public ServiceCallResult StartDataService(string host)
         {
             IntPtr hostPtr = Marshal.StringToHGlobalAnsi(host);
-            int result = 9;
+            int result = (int)ServiceCallResult.UnknownVersion;
 
             if (_majorVersion == 21)
             {
@@ -125,7 +125,7 @@ namespace teldaLix
         {
             uint st = 0;
             IntPtr hostPtr = Marshal.StringToHGlobalAnsi(host);
-            int result = 9;
+            int result = (int)ServiceCallResult.UnknownVersion;
 
             if (_majorVersion == 21)
             {
@@ -154,7 +154,7 @@ namespace teldaLix
 
             IntPtr cb = Marshal.GetFunctionPointerForDelegate(_GetUsersDelegate);
             IntPtr hostPtr = Marshal.StringToHGlobalAnsi(host);
-            int result = 9;
+            int result = (int)ServiceCallResult.UnknownVersion;
 
             if (_majorVersion == 21)
             {
