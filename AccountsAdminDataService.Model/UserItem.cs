@@ -10,7 +10,7 @@ namespace AccountsAdminDataService.Model
         private string _companyName;
         private string _client;
         private string _dataVersion;
-        private DateTime _lastLoggedIn;
+        private DateTime _loginTime;
 
         public string UserName
         {
@@ -64,11 +64,11 @@ namespace AccountsAdminDataService.Model
         {
             get
             {
-                return _lastLoggedIn;
+                return _loginTime;
             }
             set
             {
-                _lastLoggedIn = value;
+                _loginTime = value;
             }
         }
 
