@@ -127,6 +127,7 @@ namespace AccountsAdminDataService
                         if (result != ServiceResultMessageEnum.Success)
                         {
                             // server returned a meaningful message
+                            CloseConnection(false);
                             return result;
                         }
                         // else 
@@ -1301,6 +1302,10 @@ namespace AccountsAdminDataService
         public bool DeleteObjects<T>(IEnumerable<uint> selectedIds, bool deleteSelection)
         {
             ServiceCallResult result= ServiceCallResult.Success;
+            if (!IsConnected)
+            {
+                return false;
+            }
             switch (typeof(T).Name)
             {
                 case "BackupItem": 

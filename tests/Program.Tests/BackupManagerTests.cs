@@ -179,6 +179,8 @@ account|MANAGER|letmein
             UserItem user = Range<UserItem>(0, 5, out overall, "User").First();
             Assert.Equal("ANNA desk-02 Acme", user.UserName + " " + user.Client + " " + user.CompanyName);
             Assert.Equal(user.GetReadableTimespan(DateTime.Now - new DateTime(2026, 12, 10, 9, 15, 0)), user.TimeOnline);
+            Assert.Equal("1 Minute, 0 Second", user.GetReadableTimespan(TimeSpan.FromSeconds(60)));
+            Assert.Equal("1 Hour, 0 Minute", user.GetReadableTimespan(TimeSpan.FromHours(1)));
         }
 
         [Theory]
@@ -255,6 +257,7 @@ account|MANAGER|letmein
             ServiceResultMessageEnum result;
             Assert.Null(Service.LoadSettings(out result));
             Assert.Equal(ServiceResultMessageEnum.NoConnection, result);
+            Assert.False(Service.DeleteObjects<BackupItem>(new uint[] { 10 }, true));
         }
 
         [Fact]
