@@ -748,7 +748,7 @@ namespace teldaLix
                 ServiceCallResult result = ToServiceCallResult(iResult);
                 if (result == ServiceCallResult.Success)
                 {
-                    serverThreads = _serverThreads;
+                    serverThreads = new List<ServerThread>(_serverThreads);
                 }
                 return result;
             }
@@ -781,7 +781,7 @@ namespace teldaLix
                 ServiceCallResult result = ToServiceCallResult(iResult);
                 if (result == ServiceCallResult.Success)
                 {
-                    dataServiceConnections = _dataServiceConnections;
+                    dataServiceConnections = new List<DataServiceConnection>(_dataServiceConnections);
                 }
                 return result;
             }
@@ -830,7 +830,7 @@ namespace teldaLix
                 ServiceCallResult result = ToServiceCallResult(iResult);
                 if (result == ServiceCallResult.Success)
                 {
-                    companyExList = _companiesEx;
+                    companyExList = new List<CompanyEx>(_companiesEx);
                 }
                 return result;
             }
@@ -861,7 +861,7 @@ namespace teldaLix
                 ServiceCallResult result = ToServiceCallResult(iResult);
                 if (result == ServiceCallResult.Success)
                 {
-                    fileSessions = _fileSessions;
+                    fileSessions = new List<FileSession>(_fileSessions);
                 }
                 return result;
             }
@@ -891,7 +891,7 @@ namespace teldaLix
                 ServiceCallResult result = ToServiceCallResult(iResult);
                 if (result == ServiceCallResult.Success)
                 {
-                    memoryUsage = _memUsage;
+                    memoryUsage = new List<MemUsage>(_memUsage);
                 }
                 return result;
             }
@@ -920,7 +920,7 @@ namespace teldaLix
                 ServiceCallResult result = ToServiceCallResult(iResult);
                 if (result == ServiceCallResult.Success)
                 {
-                    serviceCallStats = _ServiceCallStats;
+                    serviceCallStats = new List<ServiceCallStat>(_ServiceCallStats);
                 }
                 return result;
             }
@@ -939,7 +939,8 @@ namespace teldaLix
         public string GetServiceCallName(UInt32 requestType)
         {
             IntPtr function = Marshal.GetFunctionPointerForDelegate(_GetServiceCallNameDelegate);
-            GetRequestName_v22(function, requestType);
+            if (!GetRequestName_v22(function, requestType))
+                return string.Empty;
             return _serviceCallName;
         }
 
@@ -958,7 +959,8 @@ namespace teldaLix
         public string GetServiceInfo()
         {
             IntPtr function = Marshal.GetFunctionPointerForDelegate(_GetDataServiceInfoDelegate);
-            QueryDataServiceInfo_v22(function);
+            if (!QueryDataServiceInfo_v22(function))
+                return string.Empty;
 
             return _dataServiceInfo;
         }
@@ -993,7 +995,7 @@ namespace teldaLix
             _crashDumps.Clear();
             IntPtr function = Marshal.GetFunctionPointerForDelegate(_QueryCrashDumpsDelegate);
             ServiceCallResult result = ToServiceCallResult(QueryCrashDumps_v22(function));
-            dumpFiles = _crashDumps;
+            dumpFiles = new List<string>(_crashDumps);
             return result;
         }
 

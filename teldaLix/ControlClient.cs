@@ -171,7 +171,7 @@ namespace teldaLix
 
             ServiceCallResult ret = AdminClient.ToServiceCallResult(result);
             if (ret == ServiceCallResult.Success)
-                users = _users;
+                users = new List<User>(_users);
 
             return ret;
         }

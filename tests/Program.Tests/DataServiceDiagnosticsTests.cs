@@ -124,12 +124,18 @@ namespace Program.Tests
             List<ServiceCallStat> after = new List<ServiceCallStat>();
             Assert.Equal(ServiceCallResult.Success, _client.QueryServiceCallStats(ref after));
             Assert.Equal(uploads + 1, after.Single(s => _client.GetServiceCallName(s.m_RequestType) == "UploadFile").m_CallCount);
+            Assert.Equal(string.Empty, _client.GetServiceCallName(999));
 
             Assert.StartsWith("Data service 22.0 on localhost, up ", _client.GetServiceInfo());
 
             File.WriteAllText(Path.Combine(_folder, "dumps", "a.dmp"), "x");
             List<string> dumps = new List<string>();
             Assert.Equal(ServiceCallResult.Success, _client.QueryDumpFiles(ref dumps));
+            Assert.Equal(new[] { "a.dmp" }, dumps);
+            File.WriteAllText(Path.Combine(_folder, "dumps", "b.dmp"), "x");
+            List<string> more = new List<string>();
+            Assert.Equal(ServiceCallResult.Success, _client.QueryDumpFiles(ref more));
+            Assert.Equal(new[] { "a.dmp", "b.dmp" }, more.OrderBy(d => d));
             Assert.Equal(new[] { "a.dmp" }, dumps);
         }
 
