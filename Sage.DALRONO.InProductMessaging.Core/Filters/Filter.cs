@@ -31,7 +31,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Filters
             {
                 if (filter is GroupFilter)
                 {
-                    (filter as GroupFilter).FilterString(sb);
+                    (filter as GroupFilter).FilterString(sb, inQuotes);
                 }
                 else if(filter is ParameterFilter)
                 {

@@ -31,11 +31,11 @@ namespace Sage.DALRONO.InProductMessaging.Core.Filters
 
             if (target is GroupFilter)
             {
-                (target as GroupFilter).FilterString(sb);
+                (target as GroupFilter).FilterString(sb, inQuotes);
             }
             else if (target is ParameterFilter)
             {
-                sb.Append((target as ParameterFilter).ToString());
+                sb.Append((target as ParameterFilter).ToString(inQuotes));
             }
 
             sb.Append(")");

@@ -89,7 +89,8 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
             {
                 Logging.Log("Loading Repository from string");
                 LiveObjectList otherObjs = DeserializeString(feedXML);
-                ValidateAndMergeLiveObjects(otherObjs, bIgnoreSignatureErrors);
+                if (otherObjs != null)
+                    ValidateAndMergeLiveObjects(otherObjs, bIgnoreSignatureErrors);
             }
             catch (Exception ex)
             {
@@ -126,8 +127,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
                 Logging.Log("Save Repository {0}", fileName);
                 using (FileStream fs = File.Open(fileName, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
-                    XmlSerializer serializer = new XmlSerializer(typeof(LiveObjectList), FilterTypes);
-                    serializer.Serialize(fs, _objects);
+                    Serializer.Serialize(fs, _objects);
                 }
 
                 _lastSaved = DateTime.Now;
@@ -169,8 +169,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
         /// </summary> 
         protected LiveObjectList DeserializeStream(Stream stream)
         {
-            XmlSerializer ser = new XmlSerializer(typeof(LiveObjectList), FilterTypes);
-            return (LiveObjectList)ser.Deserialize(stream);
+            return (LiveObjectList)Serializer.Deserialize(stream);
         }
 
         /// <summary>
@@ -211,7 +210,7 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
                 {
                     throw;
                 }
-                catch (System.IO.IOException)
+                catch (System.IO.IOException) when (iRetry > 0)
                 {
                     System.Threading.Thread.Sleep(1000);
                 }
@@ -291,6 +290,21 @@ namespace Sage.DALRONO.InProductMessaging.Core.Objects
                 }
             }
         }
+
+        /// <summary>
+        /// The serializer of the list with its filter types, made once: one made with extra types is not cached.
+        /// </summary>
+        protected XmlSerializer Serializer
+        {
+            get
+            {
+                if (_serializer == null)
+                    _serializer = new XmlSerializer(typeof(LiveObjectList), FilterTypes);
+                return _serializer;
+            }
+        }
+
+        private static XmlSerializer _serializer;
 
         /// <summary>
         /// Filters to be allowed in the serialization tree.

@@ -193,6 +193,9 @@ namespace Program.Tests
             StringBuilder sb = new StringBuilder();
             and.FilterString(sb, true);
             Assert.Equal("(\"Role\" is exactly \"A\" AND \"Users\" > \"5\" )", sb.ToString());
+            sb.Clear();
+            new OrFilter { Children = { and, not } }.FilterString(sb, true);
+            Assert.Equal("((\"Role\" is exactly \"A\" AND \"Users\" > \"5\" ) OR NOT (\"Users\" > \"5\") )", sb.ToString());
             Assert.Equal("((Role is exactly A AND Users > 5 ) OR NOT (Users > 5) )",
                 new LiveObject { Filter = new OrFilter { Children = { and, not } } }.FilterExpression);
             Assert.Equal("Users > 5", new LiveObject { Filter = users }.FilterExpression);
@@ -224,6 +227,9 @@ namespace Program.Tests
             Assert.IsType<OrFilter>(all[1].Filter);
             Assert.IsType<CurrentDateFilter>(((OrFilter)all[1].Filter).Children[2]);
             Assert.Equal("(Role is exactly Accountant AND Program Version >= 27.0 AND NOT (Trial is true) )", all[0].FilterExpression);
+
+            repository.LoadXMLFeedString(string.Empty, true);
+            Assert.Equal(all, repository.AllLiveObjects);
         }
 
         [Fact]
@@ -237,6 +243,14 @@ namespace Program.Tests
             Assert.Empty(repository.AllLiveObjects);
             repository.Load(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml"));
             Assert.IsType<FileNotFoundException>(raised);
+
+            string file = Path.GetTempFileName();
+            using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                repository.Load(file);
+            }
+            File.Delete(file);
+            Assert.IsType<IOException>(raised);
         }
 
         [Fact]
@@ -277,6 +291,11 @@ namespace Program.Tests
                 Assert.Equal(repository.AllLiveObjects.Select(o => o.FilterExpression + o.Read + o.GetType()),
                     reloaded.AllLiveObjects.Select(o => o.FilterExpression + o.Read + o.GetType()));
                 Assert.False(new LiveObjectRepository(Path.Combine(file, "no", "dir.xml")).Save());
+
+                int assemblies = AppDomain.CurrentDomain.GetAssemblies().Length;
+                reloaded.Save();
+                reloaded.Load(true);
+                Assert.Equal(assemblies, AppDomain.CurrentDomain.GetAssemblies().Length);
             }
             finally
             {
