@@ -41,6 +41,9 @@ namespace Sage.DALRONO.InProductMessaging.Client
         [DllImport("sg50Application.dll", EntryPoint = "NativeOpenReadMore", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
         static extern void NativeOpenReadMore([MarshalAs(UnmanagedType.I4)] Int32 dialogId);
 
+        [DllImport("user32.dll")]
+        static extern bool DestroyIcon(IntPtr hIcon);
+
         protected override void Dispose(bool disposing)
         {
             if (disposing && (components != null))
@@ -111,8 +114,9 @@ namespace Sage.DALRONO.InProductMessaging.Client
             IntPtr Hicon = bitmap.GetHicon();
             using (Icon TransparentIcon = Icon.FromHandle(Hicon))
             {
-                this.Icon = TransparentIcon;
+                this.Icon = (Icon)TransparentIcon.Clone();
             }
+            DestroyIcon(Hicon);
 
             _client = client;
             InitCallWaitTimes();
@@ -137,7 +141,7 @@ namespace Sage.DALRONO.InProductMessaging.Client
         }
         private void UrlAbility_RequestCallback()
         {
-            if (_callWaitClient.IsCallBackEnabled)
+            if (_callWaitClient != null && _callWaitClient.IsCallBackEnabled)
             {
                 using (CallbackRequestForm crf = new CallbackRequestForm())
                 {

@@ -111,14 +111,15 @@ namespace Sage.DALRONO.InProductMessaging.Client.Net
                         client.Proxy.Credentials = CredentialCache.DefaultNetworkCredentials;
                         client.UploadStringCompleted += new UploadStringCompletedEventHandler(client_UploadStringCompleted);
                         client.UploadStringAsync(new Uri(url), query);
+                        return;
                     }
                 }
                 catch (Exception ex)
                 {
                     Logging.Log(ex.Message);
-                    _timerEnabled = true;
                 }
             }
+            _timerEnabled = true;
         }
 
         public bool RequestCallback(string name, string number)
@@ -184,13 +185,14 @@ namespace Sage.DALRONO.InProductMessaging.Client.Net
         {
             try
             {
+                CallBackResponse res = null;
                 if (e.Error == null)
                 {
-                    CallBackResponse res = CallWaitBackSerialization.ParseCallBackResponse(e.Result);
-                    if (res != null && CallBackRequestResponse != null)
-                    {
-                        CallBackRequestResponse(res);
-                    }
+                    res = CallWaitBackSerialization.ParseCallBackResponse(e.Result);
+                }
+                if (CallBackRequestResponse != null)
+                {
+                    CallBackRequestResponse(res);
                 }
             }
             catch (Exception ex)

@@ -11,6 +11,7 @@ using CallWaitService;
 using Sage.DALRONO.InProductMessaging.Client;
 using Sage.DALRONO.InProductMessaging.Client.AttributeDefinitions;
 using Sage.DALRONO.InProductMessaging.Client.Controls;
+using Sage.DALRONO.InProductMessaging.Client.Net;
 using Sage.DALRONO.InProductMessaging.Core.Objects;
 using Xunit;
 
@@ -296,7 +297,7 @@ namespace Program.Tests
         public void NoUrlOrNoSerialSkipsPolling(string url, string serial)
         {
             _host.Values["Serial Number"] = serial;
-            using (StartServer("1234-5678"))
+            using (CallWaitServer server = StartServer("1234-5678"))
             {
                 if (url != "server")
                 {
@@ -310,23 +311,31 @@ namespace Program.Tests
                         PumpUntil(() => DateTime.Now > end);
                         Assert.Equal(string.Empty, Field<MessageListCtrl>(form, "_messageListCtrl").lblCallWaitTimeMessage.Text);
                         Assert.Empty(Field<FlowLayoutPanel>(form, "flpLinks").Controls);
+                        CallWaitTimesClient client = Field<CallWaitTimesClient>(form, "_callWaitClient");
+                        if (client != null)
+                        {
+                            _service.SaveConfigurationValue("CallWaitURL", server.Url);
+                            Call(client, "_tick_Tick", null, EventArgs.Empty);
+                            PumpUntil(() => Field<FlowLayoutPanel>(form, "flpLinks").Controls.Count > 0);
+                            Assert.Equal("Wait about 5 minutes", Field<MessageListCtrl>(form, "_messageListCtrl").lblCallWaitTimeMessage.Text);
+                        }
                         form.Close();
                     }
                 });
             }
         }
 
-        private string RequestCallBack(string covered, Action beforeRequest)
+        private string RequestCallBack(string covered, Action<CallWaitServer> beforeRequest)
         {
             string shown = null;
-            using (StartServer(covered))
+            using (CallWaitServer server = StartServer(covered))
             {
                 OnUi(() =>
                 {
                     using (ConnectFrm form = OpenForm())
                     {
-                        PumpUntil(() => Field<FlowLayoutPanel>(form, "flpLinks").Controls.Count > 0);
-                        beforeRequest();
+                        PumpUntil(() => Field<FlowLayoutPanel>(form, "flpLinks").Controls.Count > 0 || Field<CallWaitTimesClient>(form, "_callWaitClient") == null);
+                        beforeRequest(server);
                         System.Windows.Forms.Timer[] timers = new[]
                         {
                             WhenShown<CallbackRequestForm>(request =>
@@ -359,16 +368,19 @@ namespace Program.Tests
         [Fact]
         public void CallBackRequestPostsAndShowsTheResponse()
         {
-            Assert.Equal("Call Back Request: Calling Anaïs on 0123", RequestCallBack("1234-5678", () => { }));
+            Assert.Equal("Call Back Request: Calling Anaïs on 0123", RequestCallBack("1234-5678", server => { }));
+            Assert.Equal("Error Requesting Call Back: The Call Back could not be requested at the moment. Please try again later",
+                RequestCallBack("1234-5678", server => server.Dispose()));
         }
 
         [Fact]
         public void CallBackWithoutSerialOrCoverSaysSo()
         {
             Assert.Equal("Error requesting call back: Serial number could not be found",
-                RequestCallBack("1234-5678", () => _host.Values["Serial Number"] = string.Empty));
+                RequestCallBack("1234-5678", server => _host.Values["Serial Number"] = string.Empty));
+            Assert.Equal("no cover", RequestCallBack("1234-5678", server => { }));
             _host.Values["Serial Number"] = "1234-5678";
-            Assert.Equal("no cover", RequestCallBack("9999", () => { }));
+            Assert.Equal("no cover", RequestCallBack("9999", server => { }));
         }
 
         [Fact]
