@@ -19,7 +19,7 @@ namespace Sage.Expressions.Line50
             }
             else
             {
-                throw new ArgumentOutOfRangeException("Period must be between 1 and 12");
+                throw new ArgumentOutOfRangeException("Period", "Period must be between 1 and 12");
             }
         }
         [RequiredField("COMPANY.START_MONTH")]
@@ -46,7 +46,7 @@ namespace Sage.Expressions.Line50
             }
             else
             {
-                throw new ArgumentOutOfRangeException("Period must be between 0 and 13");
+                throw new ArgumentOutOfRangeException("Period", "Period must be between 0 and 13");
             }
         }
         [RequiredField("COMPANY.START_MONTH")]

@@ -141,8 +141,8 @@ namespace Program.Tests
         public void PeriodOutOfRangeThrows()
         {
             IExpressionEnvironment env = Env("COMPANY.FINANCIAL_YEAR", "2026", "COMPANY.START_MONTH", "4");
-            Assert.Throws<ArgumentOutOfRangeException>(() => new Period().DateFromPeriod(env, 13));
-            Assert.Throws<ArgumentOutOfRangeException>(() => new Period().DateFromPeriod(env, 14, 2026));
+            Assert.Equal("Period", Assert.Throws<ArgumentOutOfRangeException>(() => new Period().DateFromPeriod(env, 13)).ParamName);
+            Assert.Equal("Period", Assert.Throws<ArgumentOutOfRangeException>(() => new Period().DateFromPeriod(env, 14, 2026)).ParamName);
         }
 
         [Fact]
